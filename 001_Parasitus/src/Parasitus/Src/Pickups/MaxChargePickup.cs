@@ -1,0 +1,20 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Rennovia;
+
+namespace Parasitus
+{
+    public class MaxChargePickup : Pickup
+    {
+        public MaxChargePickup(Vector2 origPos, ObjectLayer objectLayer)
+            : base(origPos, objectLayer, new Vector2(32, 96), new Vector2(13, 16))
+        {
+        }
+
+        protected override void OnCollect(BipedalCharacter hero)
+        {
+            ((BasicHero)hero).SetMaxCharge();
+        }
+    }
+}
