@@ -22,6 +22,10 @@ namespace Parasitus
 
         #region Axe Mask
 
+        // Masses of the body and axe masks
+        protected const int collisionCatMobile = 100;
+        protected const int collisionCatWeapon = 100;
+
         protected RectangleTerrain axeMask;
 
         #endregion
@@ -290,7 +294,7 @@ namespace Parasitus
         /// </summary>
         public override void ForceTakeDamage(Character giver, float damage, bool stun)
         {
-            if ((dirFromHero.X < 0 && !faceRight) || (dirFromHero.X > 0 && faceRight))
+            if ((dirFromHero.X < 0 && !FaceRight) || (dirFromHero.X > 0 && FaceRight))
             {
                 if (!IsAnim(anim_attack))
                     return;
@@ -319,14 +323,14 @@ namespace Parasitus
                 return(false);
 
             if(!shieldDestroyed)
-            if ((giver.Rect.MainRect.X < rectMask.Rect.MainRect.X2 && !faceRight) ||
-                (giver.Rect.MainRect.X2 > rectMask.Rect.MainRect.X && faceRight))
+            if ((giver.Rect.MainRect.X < rectMask.Rect.MainRect.X2 && !FaceRight) ||
+                (giver.Rect.MainRect.X2 > rectMask.Rect.MainRect.X && FaceRight))
             {
                 if (!IsAnim(anim_attack) || tile.CurrentAnimation.CurFrame != 3)
                 {
                     //slight movement based on impact
                     float amount = timeDelta * 5.0f;
-                    Pos += WalkDir * (faceRight ? -amount : amount);
+                    Pos += WalkDir * (FaceRight ? -amount : amount);
 
                     //shield somewhat more durable for this difficulty
                     if (Parasitus.GameDifficulty != Difficulty.Hard)
@@ -341,8 +345,8 @@ namespace Parasitus
                         shieldDestroyed = true;
                         frontShield.Visible = true;
                         frontShield.Animate = false;
-                        frontShield.SetAnimation(faceRight ? 1 : 0);
-                        float devOrigin = faceRight ? frontShield.Dimensions.X - 32 : 32;
+                        frontShield.SetAnimation(FaceRight ? 1 : 0);
+                        float devOrigin = FaceRight ? frontShield.Dimensions.X - 32 : 32;
                         frontShield.Origin = new Vector3(devOrigin, 64, 0);
                         charLayer.RemoveTile(rearShield);
                     }
@@ -371,7 +375,7 @@ namespace Parasitus
             if (tile.CurrentAnimation.CurFrame < 3 && tile.CurrentAnimation.CurFrame != tile.CurrentAnimation.NumFrames - 1)
                 return;
 
-            axeMask.PosX = faceRight ? rectMask.Rect.MainRect.X2 : PosX - axeMask.Dimensions.X;
+            axeMask.PosX = FaceRight ? rectMask.Rect.MainRect.X2 : PosX - axeMask.Dimensions.X;
             axeMask.PosY = this.PosY;
             axeMask.Update();
 
@@ -515,7 +519,7 @@ namespace Parasitus
 
             public override void ResetAI()
             {
-                if (state == State.BackStep)
+                if (state == PatrolStates.StepBack)
                     SetStepBack();
                 base.ResetAI();
             }

@@ -32,7 +32,7 @@ namespace Rennovia
         /// <param name="mirrorHorz">True to mirror the tile accross the Y axis.</param>
         /// <param name="mirrorVert">True to mirror the tile accross the X axis.</param>
         public Tile(Layer ownerLayer, Texture2D texture, Rectangle sourceRect, Vector2 position, Vector3 rotationOrigin,
-            Vector2 tileScale, Vector3 rotation, bool mirrorHorz, bool mirrorVert) :
+            Vector2 tileScale, Vector3 rotation = default(Vector3), bool mirrorHorz = false, bool mirrorVert = false) :
             base(ownerLayer, texture, position, tileScale, rotation, sourceRect)
         {
             SetValues(ownerLayer, Texture, sourceRect, position, rotationOrigin, tileScale, rotation, mirrorHorz, mirrorVert);

@@ -272,6 +272,15 @@ namespace Parasitus
             protected TweenActor wings { get { return gargoyle.wings; } }
             #endregion
 
+            public GargoyleFlyAI(Gargoyle owner, bool toggled)
+                : base(owner, StringHelper.Home + @"Variables\Gargoyle\GargoyleFlyAI.txt")
+            {
+                toggle = new AIToggle(false);
+                diveStrength = 4;
+                owner.MaskIgnoreGravity = true;
+                SetFloat();
+            }
+
             #region set states
             protected void SetFloat()
             {
@@ -487,6 +496,14 @@ namespace Parasitus
 
             protected Gargoyle gargoyle { get { return (Gargoyle)character; } }
             #endregion
+
+            // toggled: the gargoyle landed from flying, so it has already seen the hero
+            public GargoyleWalkAI(Gargoyle owner, bool toggled)
+                : base(owner, anim_Walk, anim_Shoot, anim_Jump, anim_Walk, anim_Walk, StringHelper.Home + @"Variables\Gargoyle\PatrolAndAttackAI.txt")
+            {
+                toggle = new AIToggle(true);
+                seenEnemy = toggled;
+            }
  
             #region handle states
 

@@ -285,8 +285,8 @@ namespace Parasitus
         public override BipedalCharacter ClosestHero()
         {
             Hero nearestHero = null;
-            distFromHero = owner.DistFromClosestHero(head.Centre, out dirFromHero, out nearestHero);
-            return nearestHero;
+            distFromHero = owner.DistFromClosestHero(head.Centre, ref dirFromHero, ref nearestHero);
+            return (BipedalCharacter)nearestHero;
         }
 
         protected override void HandleDeath()
@@ -397,7 +397,7 @@ namespace Parasitus
 
             for(int i=0; i<actor.Limbs.Count; i++)
                 if (actor.Limbs[i].ParentLimb != null && !actor.Limbs[i].Name.Equals("Jaw", System.StringComparison.OrdinalIgnoreCase))
-                    actor.AddAttachment(actor.Limbs[i], actor.Limbs[i].ParentLimb, LineDir.LineIsLeft, LineDir.LineIsRight);
+                    actor.AddAttachment(actor.Limbs[i], actor.Limbs[i].ParentLimb, LineDir.BottomLeftTopLeft, LineDir.TopRightBottomRight);
 
             actor.Depth = 0;
 

@@ -173,7 +173,7 @@ namespace Parasitus
 
                 game.SpriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend);
 
-                Color col = new Color(255, 255, 255, iBlendVal);
+                Color col = new Color(255, 255, 255, (int)iBlendVal);
 
                 game.SpriteBatch.Draw(logoTex, centreLogoPos, rect, col, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
                

@@ -36,8 +36,8 @@ namespace Rennovia
 
             byte brightness1 = 160;
             byte brightness2 = 32;
-            settings.MinColor = new Color(brightness1, brightness1, brightness1, 255);
-            settings.MaxColor = new Color(brightness2, brightness2, brightness2, 0);
+            settings.MinColor = new Color((int)brightness1, brightness1, brightness1, 255);
+            settings.MaxColor = new Color((int)brightness2, brightness2, brightness2, 0);
 
             settings.MinStartSize = .10f;
             settings.MaxStartSize = .25f;

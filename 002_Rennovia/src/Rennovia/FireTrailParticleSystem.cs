@@ -28,8 +28,8 @@ namespace Rennovia
             settings.MaxVerticalVelocity = 6.0f;
 
             byte c = 255;
-            settings.MinColor = new Color(c, c, c, 80);
-            settings.MaxColor = new Color(c, c, c, 200);
+            settings.MinColor = new Color((int)c, c, c, 80);
+            settings.MaxColor = new Color((int)c, c, c, 200);
 
             settings.MinStartSize = 5;
             settings.MaxStartSize = 10;

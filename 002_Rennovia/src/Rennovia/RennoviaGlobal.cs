@@ -28,7 +28,7 @@ namespace Rennovia
             evLayer.Visible = false;
 
             XDocument xmlDocument = new XDocument();
-            xmlDocument = XDocument.Load(path);
+            xmlDocument = XDocument.Load(StringHelper.FixPath(path));
 
             XElement sceneInfo = FirstElement(xmlDocument.Descendants("Scene"));
             if (sceneInfo == null)
@@ -90,7 +90,7 @@ namespace Rennovia
         public static XElement GetRootNode(string path)
         {
             XDocument xmlDocument = new XDocument();
-            xmlDocument = XDocument.Load(path);
+            xmlDocument = XDocument.Load(StringHelper.FixPath(path));
 
             return (XElement)xmlDocument.Nodes().First();
         }
@@ -98,7 +98,7 @@ namespace Rennovia
         public static XElement GetNode(string path, string nodeName)
         {
             XDocument xmlDocument = new XDocument();
-            xmlDocument = XDocument.Load(path);
+            xmlDocument = XDocument.Load(StringHelper.FixPath(path));
 
             return FirstElement(xmlDocument.Descendants(nodeName));
         }

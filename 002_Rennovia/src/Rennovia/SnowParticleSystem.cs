@@ -51,8 +51,8 @@ namespace Rennovia
             settings.MaxRotateSpeed = 0;
 
             byte alpha = 255;
-            settings.MinColor = new Color(255, 255, 255, alpha);
-            settings.MaxColor = new Color(255, 255, 255, alpha);
+            settings.MinColor = new Color(255, 255, 255, (int)alpha);
+            settings.MaxColor = new Color(255, 255, 255, (int)alpha);
 
             settings.MinStartSize = size;
             settings.MaxStartSize = size;

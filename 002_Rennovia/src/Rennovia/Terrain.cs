@@ -331,7 +331,7 @@ namespace Rennovia
                                     continue;
                                 if (triBR &&coll.IgnoreGravity)
                                     continue;
-                                if (potentialCollision.IsSolid || (projWorkVector.Y < 0 && !(coll.AttachedToCharacter && ((BipedalCharacter)coll.OwnerCharacter).States.Contains((int)BipedalCharacter.State.Swimming))))              //If the object can't be travelled through...
+                                if (potentialCollision.IsSolid || (projWorkVector.Y < 0 && !(coll.AttachedToCharacter && ((BipedalCharacter)coll.OwnerCharacter).States.Contains(State.Swimming))))              //If the object can't be travelled through...
                                 {
                                     if (coll.Collisions.Any)
                                     {
@@ -495,7 +495,7 @@ namespace Rennovia
             string file = StringHelper.Home + @"Variables\global.txt";
             try
             {
-                TextReader tr = new StreamReader(file);
+                TextReader tr = new StreamReader(StringHelper.FixPath(file));
                 // read the file's entire contents into the text variable
                 string text = tr.ReadToEnd();
                 // obtain the text's line breaks

@@ -6,20 +6,6 @@ using Microsoft.Xna.Framework;
 
 namespace Rennovia
 {
-	#region Delegates
-
-	/// <summary>
-	/// Delegate function signature for a function to be called by a trigger event
-	/// </summary>
-	public delegate void FunctionEventMethod();
-	public delegate void FunctionEventSelfMethod(Event self);
-
-	/// <summary>
-	/// Evaluated function to be called by a function event
-	/// </summary>
-	public delegate bool EvaluatorMethod();
-	#endregion
-
 	#region Abstract
 
 	/// <summary>
@@ -45,7 +31,7 @@ namespace Rennovia
 		{
 			name = eventName;
 			owner = objectLayer;
-			g = true;
+			isActive = true;
 			persistent = false;
 			removeOnMapChange = false;
 		}
@@ -59,7 +45,7 @@ namespace Rennovia
 		/// </summary>
 		public virtual void Activate(string eventParams)
 		{
-			g = true;
+			isActive = true;
 		}
 
 		public virtual void Undo()
@@ -70,7 +56,7 @@ namespace Rennovia
 		{
 			if (!persistent)
 			{
-				g = true;
+				isActive = true;
 			}
 		}
 
@@ -272,7 +258,7 @@ namespace Rennovia
 
 		public void Deactivate()
 		{
-			g = false;
+			isActive = false;
 		}
 
 		public override void Update()
@@ -360,14 +346,14 @@ namespace Rennovia
 		#region Methods
 		public override void Update()
 		{
-			if (!g) { return; }
+			if (!isActive) { return; }
 			foreach (Hero h in owner.Heroes)
 			{
 				if (RectangleF.IsCollision(h.Rect.MainRect, this.rect))
 				{
 					if (NextArea())
 					{
-						g = false;
+						isActive = false;
 					}
 				}
 			}
@@ -385,7 +371,7 @@ namespace Rennovia
 		#region Methods
 		public override void Update()
 		{
-			if (!g) { return; }
+			if (!isActive) { return; }
 			foreach (Hero h in owner.Heroes)
 			{
 				if ((!h.IsDead) && (MathFunctions.IsColliding(h.BodyMask.TerrainObject.Vertices, this.verts)))
@@ -413,13 +399,13 @@ namespace Rennovia
 		#region Methods
 		public override void Update()
 		{
-			if (!g) { return; }
+			if (!isActive) { return; }
 			foreach (Hero h in owner.Heroes)
 			{
 				if (MathFunctions.IsColliding(h.BodyMask.TerrainObject.Vertices, this.verts))
 				{
 					Callback();
-					g = false;
+					isActive = false;
 
 				}
 			}
@@ -470,7 +456,7 @@ namespace Rennovia
 		{
 			alpha += 0.5f * delta;
 			whiteQuad.Pos = cam.TopLeftTarget;
-			whiteQuad.Colour = new Color(255, 255, 255, (byte)alpha);
+			whiteQuad.Colour = new Color(255, 255, 255, (int)(byte)alpha);
 			whiteQuad.MapVerts();
 			if (alpha >= 255)
 			{
@@ -517,18 +503,18 @@ namespace Rennovia
 		#region Methods
 		public override void Update()
 		{
-			if (!g) { return; }
+			if (!isActive) { return; }
 
 			alpha += 0.5f;
 
 			if (alpha > 255)
 			{
 				NextArea();
-				g = false;
+				isActive = false;
 			}
 
 			whiteQuad.Pos = camera.TopLeftTarget;
-			whiteQuad.Colour = new Color(255, 255, 255,(byte)alpha);
+			whiteQuad.Colour = new Color(255, 255, 255,(int)(byte)alpha);
 			whiteQuad.MapVerts();
 		}
 		#endregion

@@ -48,7 +48,7 @@ namespace Rennovia
 
 		#region Methods
 
-		public bool this[string index, bool continous]
+		public bool this[string index, bool continous = false]
 		{
 			get
 			{

@@ -78,6 +78,22 @@ namespace Rennovia
 			outPos.Y = ratioY * CameraBaseScaleHeight;
 		}
 
+		public static float ScreenPointToCameraX(int x)
+		{
+			Vector2 pos = new Vector2(x, 0);
+			ConvertScreenPosition(ref pos);
+			ViewportToCameraPosition(ref pos);
+			return pos.X;
+		}
+
+		public static float ScreenPointToCameraY(int y)
+		{
+			Vector2 pos = new Vector2(0, y);
+			ConvertScreenPosition(ref pos);
+			ViewportToCameraPosition(ref pos);
+			return pos.Y;
+		}
+
 		public static void CameraToViewportPosition(ref Vector2 inPos)
 		{
 			Vector2 source = inPos;

@@ -21,6 +21,7 @@ namespace Rennovia
 		protected const int numButtons = 4;
         protected const float duration = 200;
         protected const float bloodWidth = 265;
+        protected const int DrawLayer = 2147483626;
 
 		#endregion
 

@@ -243,7 +243,7 @@ namespace Parasitus
         
         protected override bool EndFall()
         {
-            if (states.Contains((int)BipedalStates.Jump) && actor.CurrentAnimIndex == anim_Jump)
+            if (states.Contains(State.jump) && actor.CurrentAnimIndex == anim_Jump)
             {
                 ObjectLayer.ShakeScreen(false);
             }

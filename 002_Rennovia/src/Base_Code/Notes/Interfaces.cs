@@ -125,6 +125,8 @@ namespace Rennovia
         bool IsAI { get; }
         bool IsDead { get; }
         BipedalCharacter Character { get; }
+        Mask BodyMask { get; }
+        RectangleTerrain Rect { get; }
         PlayerDevice PlayerDevice { get; }
         GameControls Controls { get; }
         IHud Hud { get; }

@@ -14,6 +14,7 @@ namespace Rennovia
         public const int run = 2;
         public const int fall = 3;
         public const int crawl = 4;
+        public const int Swimming = 10;
     }
 
     /// <summary>
@@ -21,10 +22,23 @@ namespace Rennovia
     /// </summary>
     public abstract class BipedalCharacter : FrameCharacter
     {
+        /// <summary>
+        /// Further state ids kept in States, next to those of State
+        /// </summary>
+        public enum FrameStates
+        {
+            Ducking = 5,
+            Charge = 7,
+            Grabbing = 11,
+            Underwater,
+            Ceilinged,
+            Dazed
+        }
+
         protected float jumpSpeed;
         protected float leapSpeed;
 
-        protected CounterVariable jumping;
+        protected CounterVariable jumping = new CounterVariable();
 
         protected Vector2 leftDir;
         protected Vector2 rightDir;
@@ -125,7 +139,7 @@ namespace Rennovia
 
 		public BipedalCharacter(ObjectLayer objectLayer, int maximumHealth) : base(objectLayer, maximumHealth)
         {
-            g = true; //has gravity
+            isActive = true; //has gravity
             isDead = false;
             invulnerable = false;
 
@@ -246,7 +260,7 @@ namespace Rennovia
             }
             else
             {
-                tile.SetVertColour(-1, new Color(0, 0, 0, val));
+                tile.SetVertColour(-1, new Color(0, 0, 0, (int)val));
                 if (val == 0)
                 {
                     CompletelyFaded();
@@ -272,7 +286,7 @@ namespace Rennovia
 			}
 			else
 			{
-				tile.SetVertColour(-1, new Color(0, 0, 0, val));
+				tile.SetVertColour(-1, new Color(0, 0, 0, (int)val));
 				if (val == 0)
 				{
                     CompletelyFaded();

@@ -115,7 +115,7 @@ namespace Rennovia
 		}
 		protected virtual void UpdateMaskPos()
 		{
-			if (g)
+			if (isActive)
 			{
 				tile.Pos = -bodyMask.Deviation;
 				tile.Transform = bodyMask.TerrainObject.World;
@@ -257,11 +257,11 @@ namespace Rennovia
 			{
 				if (takingDamage)
 				{
-                    tile.SetVertColour(-1, new Color(255, rgColour, rgColour, 255));	
+                    tile.SetVertColour(-1, new Color(255, (int)rgColour, rgColour, 255));	
 				}
 				else
 				{
-                    tile.SetVertColour(-1, new Color(255, rgColour, rgColour, rgColour));
+                    tile.SetVertColour(-1, new Color(255, (int)rgColour, rgColour, rgColour));
 				}
 			}
 		}

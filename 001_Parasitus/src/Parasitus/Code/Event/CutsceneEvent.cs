@@ -46,7 +46,7 @@ namespace Parasitus
                 for (int i = 0; i < 5; ++i)
                 {
                     PlayerDevice curPlayerDevice = (PlayerDevice)i;
-                    if (InputHelper.GetGamepadButtonDown(GamePadKeys.Select, curPlayerDevice))
+                    if (InputHelper.GetGamepadButtonDown(GamePadKeys.Back, curPlayerDevice))
                     {
                         Destroy();
                         return;

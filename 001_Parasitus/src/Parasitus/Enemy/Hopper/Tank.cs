@@ -255,7 +255,7 @@ namespace Parasitus
                 List<Vector2> gunVerts = MathFunctions.VertsFromRect(new Rectangle((int)pos.X, (int)pos.Y,
                     4, 4));
 
-                LayerCamera camera = character.ObjectLayer.LayerCamera;
+                Camera camera = character.ObjectLayer.LayerCamera;
                 if (System.Math.Abs(camera.PosX - pos.X) > 384.0f ||
                     System.Math.Abs(camera.PosY - pos.Y) > 240.0f)
                 {

@@ -5,7 +5,7 @@ using Rennovia;
 
 namespace Parasitus
 {
-    enum HSScreenMode
+    public enum HSScreenMode
     {
         HIGH_SCORE_LIST,
         NEW_HIGH_SCORE

@@ -25,6 +25,28 @@ namespace Parasitus
 
     public class Rodan : BipedalEnemy
     {
+        /// <summary>
+        /// Animation indices in rodan.xml: each left-facing one is followed by its right-facing one; 12 is the death fall
+        /// </summary>
+        public enum Anim
+        {
+            Walk = 0,
+            Run = 2,
+            RunRight = 3,
+            Elem = 4,
+            RightElem = 5,
+            Slash = 6,
+            RightSlash = 7,
+            DrawSword = 8,
+            DrawSwordRight = 9,
+            Uppercut = 10,
+            RightUpper = 11,
+            ElemAttack = 14,
+            RightElemAttack = 15,
+            SummonUniverse = 16,
+            SummonUniverseRight = 17
+        }
+
         protected Cue burningCue;
         protected static Tile baseTile;
 
@@ -61,7 +83,7 @@ namespace Parasitus
             fire.Settings.Duration = new TimeSpan(fire.Settings.Duration.Ticks / 2);
             fire.AutoAdding = false;
 
-            f = (AI)new RodanAI(this, "");
+            f = (EnemyAI)new RodanAI(this, "");
 
             for (int i = 0; i < hexplosions.Length; i++)
             {
@@ -179,7 +201,7 @@ namespace Parasitus
                 invinCounter = 0;
             }
 
-            tile.SetVertColour(-1, new Color(255, sinus, sinus, tile.VertColors[0].A));
+            tile.SetVertColour(-1, new Color(255, (int)sinus, (int)sinus, (int)tile.VertColors[0].A));
         }
 
         public override bool TakeDamage(Character giver, float damage, bool stun)

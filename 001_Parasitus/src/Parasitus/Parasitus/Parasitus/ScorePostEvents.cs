@@ -20,7 +20,8 @@ namespace Parasitus
     {
         Normal,
         Alternate,
-        Both
+        Both,
+        Down
     };
 
     public enum ShotType

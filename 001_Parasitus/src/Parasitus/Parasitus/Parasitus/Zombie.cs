@@ -54,7 +54,7 @@ namespace Parasitus
 
             LoadTile();
 
-            f = (AI)new ZombieAI(this);
+            f = (EnemyAI)new ZombieAI(this);
 
             mask = new RectangleF(0, 0, 20, 32);
 
@@ -339,6 +339,11 @@ namespace Parasitus
                 {
                     return (Zombie)character;
                 }
+            }
+
+            public ZombieAI(Zombie owner)
+                : base(owner, anim_Walk, anim_Swipe, anim_FallDown, anim_Walk, anim_StepBack, StringHelper.Home + "Variables\\Zombie\\PatrolAndAttackAI.txt")
+            {
             }
 
             public override void ResetAI()

@@ -19,7 +19,7 @@ namespace Parasitus
         protected CollapsingLightning collapsingLightning;
         
         protected Tile swordGlow;
-        protected CounterVariable counter;
+        protected CounterVariable counter = new CounterVariable();
         protected float uppercutCounter;
         protected int lastMove;
         protected RodanDiffVariable rodanDiffVariable;

@@ -288,7 +288,7 @@ namespace Parasitus
         public void Start1PGame()
         {
             game.GameScreen.Is2PlayerGame = false;            
-            if(game.GameScreen.ScreenControls.PlayerDevice == PlayerDevice.GAMERPAD_2ND)
+            if(game.GameScreen.ScreenControls.PlayerDevice == PlayerDevice.GamePad2)
             {
                 var temp = InputHelper.Player1Index;
                 InputHelper.Player1Index = InputHelper.Player2Index;

@@ -71,7 +71,7 @@ namespace Parasitus {
                 game.GameScreen.ObjectLayer.EnableTitles = false;
             }
 			
-            if (mode == HSScreenMode.BROWSE_HIGH_SCORES) {
+            if (mode == HSScreenMode.HIGH_SCORE_LIST) {
                 sScreenTitle = "High Scores";
             } else {                
                 sScreenTitle= "New High Score";
@@ -158,7 +158,7 @@ namespace Parasitus {
 
         public override GameState Update(GameTime gameTime) {
 
-            if( screenMode == HSScreenMode.BROWSE_HIGH_SCORES ) {
+            if( screenMode == HSScreenMode.HIGH_SCORE_LIST ) {
                 if (game.GameScreen.ScreenControls["Cancel",true] || game.GameScreen.ScreenControls["Exit",true]) {
                     if( game.GameScreen.CurrentStage.Name == "MainMenu" ) {
                         game.GameScreen.ObjectLayer.EnableTitles = bBakupEnableTitles;
@@ -338,7 +338,7 @@ namespace Parasitus {
             base.Render(gameTime);
 			if(overlay==null) {
 				RenderMainTitleText(gameTime);
-				if(screenMode==HSScreenMode.BROWSE_HIGH_SCORES) {
+				if(screenMode==HSScreenMode.HIGH_SCORE_LIST) {
 					renderGameTypeOptions(gameTime);
 					renderScoreStages(gameTime);
 				} else {

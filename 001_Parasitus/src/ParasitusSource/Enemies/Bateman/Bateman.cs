@@ -124,7 +124,7 @@ namespace Parasitus
 
         public override bool IsColliding(RectangleF check)
         {
-            return RectangleF.IsCollision(check, SecondPhase ? heartMask : ((BatemanAI)ai).HeadMask);
+            return RectangleF.IsCollision(check, SecondPhase ? heartMask : ((BatemanAI)f).HeadMask);
         }
 
         public override void Destroy()
@@ -275,7 +275,7 @@ namespace Parasitus
             bodyMask = new RectangularMask(this, new Vector2(96, 72), new Vector2(128, 152), 100);
             BodyMask.TerrainObject.IgnoreGravity = false;
             BodyMask.TerrainObject.Mass = 10000;
-            ai = new BatemanAI(this);
+            f = new BatemanAI(this);
             SceneManager.AddLayer(actor);
             SceneManager.AddLayer(head);
             head.Visible = false;
@@ -295,7 +295,7 @@ namespace Parasitus
 
         protected override bool EndFall()
         {
-            if (states.Contains(CharStates.Falling) && actor.CurrentAnimIndex == anim_Jump)
+            if (states.Contains(State.fall) && actor.CurrentAnimIndex == anim_Jump)
             {
                 ObjectLayer.ShakeScreen(false);
             }
@@ -742,7 +742,7 @@ namespace Parasitus
                 if (frank.Actor.CurrentAnim.Finished)
                 {
                     if (counter >= walkLimit || (!frank.IsProp && objectLayer.HerosDead) ||
-                        rectMask.TerrainObject.Collisions.Left)
+                        rectMask.Collisions.Left)
                     {
                         if (!frank.head.CurrentAnim.Finished)
                         {

@@ -127,7 +127,7 @@ namespace Parasitus
         {
             
             string texturePath = "coatninja.png";
-            if (playerDevice == PlayerDevice.InputDevice2) texturePath = "coatninjablue.png";
+            if (playerDevice == PlayerDevice.GamePad2) texturePath = "coatninjablue.png";
 
             Texture2D texture = SceneManager.Media.CreateTexture2DFromFile(texturePath);
             Vector2 frameSize = new Vector2(64.0f);

@@ -70,7 +70,7 @@ namespace Parasitus
 
         protected void CreateScreenControls()
         {
-            p2Controls = new GameControls(PlayerDevice.Two, game.GameScreen.ObjectLayer);
+            p2Controls = new GameControls(PlayerDevice.GamePad2, game.GameScreen.ObjectLayer);
             p2Controls.AddInput("Up", Keys.Up, GamePadKeys.Up);
             p2Controls.AddInput("Down", Keys.Down, GamePadKeys.Down);
             p2Controls.AddInput("Left", Keys.Left, GamePadKeys.Left);

@@ -9,6 +9,21 @@ namespace Parasitus
 {
   public abstract class BipedalEnemy : BipedalCharacter
   {
+    /// <summary>
+    /// Animation indices in the hero's coat.xml, for enemies that wear it (the Doppelganger)
+    /// </summary>
+    public static class BipedalAnimations
+    {
+      public const int IdleLeft = 0;
+      public const int WalkLeft = 2;
+      public const int WalkRight = 3;
+      public const int AttackUp = 22;
+      public const int AttackHorizontal = 28;
+      public const int PrepAttackMain = 30;
+      public const int PrepAttackBright = 31;
+      public const int AttackUpSlide = 32;
+    }
+
     #region Fields
     protected EnemyAI f = null;
 		protected XElement node;
@@ -145,11 +160,11 @@ namespace Parasitus
       BasicHero hit = (BasicHero)coll.OwnerCharacter;
       PlayerDevice p = hit.PlayerDevice;
 
-      if (hasBeenBlocked[p == PlayerDevice.Two ? 1 : 0])
+      if (hasBeenBlocked[p == PlayerDevice.GamePad2 ? 1 : 0])
         return; // Shield block, apparently, prevents more than one hit from the enemy.
 
       if (hit.TryBlock(this.CentrePos, strength))
-        hasBeenBlocked[p == PlayerDevice.Two ? 1 : 0] = true;
+        hasBeenBlocked[p == PlayerDevice.GamePad2 ? 1 : 0] = true;
       else
         coll.OwnerCharacter.TakeDamage(this, strength, true);
     }
@@ -171,7 +186,7 @@ namespace Parasitus
     public virtual BipedalCharacter ClosestHero()
     {
       Hero h = null;
-      distFromHero = owner.DistFromClosestHero(CentrePos, out dirFromHero, out h);
+      distFromHero = owner.DistFromClosestHero(CentrePos, ref dirFromHero, ref h);
       return (BipedalCharacter)h;
     }
 

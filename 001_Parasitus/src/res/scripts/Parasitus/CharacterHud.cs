@@ -77,7 +77,7 @@ namespace Parasitus
             if (owner.IsHero)
             {
                 dudeGuy = (Hero)owner;
-                if (dudeGuy.PlayerDevice == PlayerDevice.Controller)
+                if (dudeGuy.PlayerDevice == PlayerDevice.GamePad2)
                     healthDevTemp.Y += 112;
             }
             else //it is vail
@@ -88,7 +88,7 @@ namespace Parasitus
             HudScale.ConvertCameraPosition(ref healthDevTemp);
 
             if (dudeGuy != null)
-                if (dudeGuy.PlayerDevice == PlayerDevice.Controller)
+                if (dudeGuy.PlayerDevice == PlayerDevice.GamePad2)
                     healthDevTemp.Y -= (HudScale.CameraScaleSafeRegionTL.Y - 8f);
 
             healthBar = new HudBar(objLayer, tLayer, new Color(255,0,0), healthDevTemp, 2f, owner.MaxHealth, true);

@@ -42,31 +42,31 @@ namespace Parasitus
             Vector2 pos = Vector2.Zero;
             pos.Y = 8f;
 
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
                 pos.Y = 120f;
 
             Vector2 converted = Vector2.Zero;
             HudScale.ConvertCameraPosition(pos, ref converted);
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 converted.Y -= (HudScale.CameraScaleSafeRegionTL.Y - 8f);
             }
             blockBar = new HudBar(layer, tLayer, Color.Blue, converted, 1f, 10f, true);
 
             HudScale.ConvertCameraPosition(pos + new Vector2(45f, 0f), ref converted);
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 converted.Y -= (HudScale.CameraScaleSafeRegionTL.Y - 8f);
             }
             comboBar = new HudBar(layer, tLayer, Color.Lime, converted, 0.85f, 10f, true);
 
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
                 pos.Y = 250f;
 
             Vector2 safeOffset = new Vector2(37f, 10f);
 
             HudScale.ConvertScreenPosition(pos + new Vector2(37f, 10f), ref converted);
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 converted.Y -= HudScale.UISafeRegion.Y;
             }
@@ -78,13 +78,13 @@ namespace Parasitus
             fLayer.AddText(txtScore);
 
             pos = Vector2.Zero;
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
                 pos.Y = 112f;
 
             Vector2 imageDim = Vector2.One;
 
             HudScale.ConvertCameraPosition(pos + new Vector2(51f, -2f), ref converted);
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 converted.Y -= (HudScale.CameraScaleSafeRegionTL.Y - 8f);
             }
@@ -95,13 +95,13 @@ namespace Parasitus
                 converted, Vector3.Zero, Vector2.One, Vector3.Zero, false, false);
             tLayer.AddTile(livesIcon);
 
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
                 pos.Y = 112f + 130f;
 
             Vector2 prop = Vector2.Zero;
 
             HudScale.ConvertScreenPosition(pos + new Vector2(138f, 18f), ref converted);
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 converted.Y -= HudScale.UISafeRegion.Y;
             }
@@ -113,7 +113,7 @@ namespace Parasitus
             fLayer.AddText(livesText);
 
             HudScale.ConvertScreenPosition(pos + new Vector2(44f, 60f), ref converted);
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 converted.Y -= HudScale.UISafeRegion.Y;
             }
@@ -128,7 +128,7 @@ namespace Parasitus
             Vector2 respawnPos = Vector2.Zero;
 
             respawnPos.X = HudScale.ViewportWidth * 0.5f;
-            if (hero.PlayerDevice == PlayerDevice.Gamepad2)
+            if (hero.PlayerDevice == PlayerDevice.GamePad2)
             {
                 respawnPos.Y = HudScale.UISafeRegion.Bottom - HudScale.UISafeRegion.Height * 0.25f;
             }

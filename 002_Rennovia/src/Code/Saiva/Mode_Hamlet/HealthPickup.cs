@@ -9,8 +9,8 @@ namespace Rennovia
 
         protected override void OnCollect(BipedalCharacter hero)
         {
-            int oldHealth = hero.MaxHealth;
-            int healthToAdd = hero.MaxHealth;
+            int oldHealth = (int)hero.MaxHealth;
+            int healthToAdd = (int)hero.MaxHealth;
             hero.AddHealth(hero.MaxHealth);
         }
     }

@@ -36,8 +36,8 @@ namespace Rennovia
 
 
             byte randValue = 255;
-            settings.MinColor = new Color(randValue, randValue, randValue, 80);
-            settings.MaxColor = new Color(randValue, randValue, randValue, 200);
+            settings.MinColor = new Color((int)randValue, randValue, randValue, 80);
+            settings.MaxColor = new Color((int)randValue, randValue, randValue, 200);
 
             settings.MinStartSize = 5;
             settings.MaxStartSize = 10;

@@ -144,9 +144,42 @@ namespace Rennovia
             return info.DirectoryName;
         }
 
+        /// <summary>
+        /// Turns a path built with backslashes into one for this platform, resolved against the
+        /// executable's directory, matching each part case-insensitively if the exact file is missing
+        /// </summary>
+        public static string FixPath(string path)
+        {
+            path = path.Replace('\\', '/');
+            if (!Path.IsPathRooted(path))
+                path = Path.Combine(AppContext.BaseDirectory, path);
+            if (File.Exists(path) || Directory.Exists(path))
+                return path;
+
+            string root = Path.GetPathRoot(path);
+            string fixedPath = root;
+            foreach (string part in path.Substring(root.Length).Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string next = Path.Combine(fixedPath, part);
+                if (!File.Exists(next) && !Directory.Exists(next) && Directory.Exists(fixedPath))
+                {
+                    foreach (string entry in Directory.GetFileSystemEntries(fixedPath))
+                    {
+                        if (Path.GetFileName(entry).Equals(part, StringComparison.OrdinalIgnoreCase))
+                        {
+                            next = entry;
+                            break;
+                        }
+                    }
+                }
+                fixedPath = next;
+            }
+            return fixedPath;
+        }
+
         public static List<string> GetVariables(string varPath)
         {
-            TextReader strRead = new StreamReader(varPath);
+            TextReader strRead = new StreamReader(FixPath(varPath));
 
             string str = strRead.ReadToEnd();
 

@@ -119,7 +119,7 @@ namespace Rennovia
                 }
                     
                 byte alpha = (byte)(255 - counter);
-                tile.SetVertColour(-1, new Color(255, 255, 255, alpha));
+                tile.SetVertColour(-1, new Color(255, 255, 255, (int)alpha));
             }
         }
 

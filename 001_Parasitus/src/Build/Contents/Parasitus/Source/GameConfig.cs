@@ -65,7 +65,7 @@ namespace Parasitus
         {
             XDocument doc = new XDocument();
 
-            doc = XDocument.Load(path);
+            doc = XDocument.Load(StringHelper.FixPath(path));
 
             XElement config = RennoviaGlobal.FirstElement(doc.Descendants("GameConfig"));
             if (config == null)

@@ -11,6 +11,12 @@ namespace Parasitus
 {
     public class TankDriver : BipedalEnemy
     {
+        // Passed as the driver's enemy level
+        public enum TankDriverType
+        {
+            Normal_Driver = 1
+        }
+
         protected Tank tank;
 
         // accessors for tankdriverAI
@@ -22,12 +28,12 @@ namespace Parasitus
 
         public bool IsHiding
         {
-            get { return ((TankDriverAI)this.ai).IsHiding; }
+            get { return ((TankDriverAI)this.f).IsHiding; }
         }
 
         public Tile[] Hatch
         {
-            get { return ((TankDriverAI)this.ai).Hatch; }
+            get { return ((TankDriverAI)this.f).Hatch; }
         }
 
         protected override float iceResistance { get { return 1.0f; } }
@@ -37,7 +43,7 @@ namespace Parasitus
         {
             LoadTile();
             tank = owningTank;
-            this.ai = new TankDriverAI(this, owningTank);
+            this.f = new TankDriverAI(this, owningTank);
             deathAnim = 6;
             IgnoreGravity = true;
             isUnflinching = true;
@@ -79,7 +85,7 @@ namespace Parasitus
 
         public void StartAttack()
         {
-            ((TankDriverAI)ai).SetOpenHatch();
+            ((TankDriverAI)f).SetOpenHatch();
         }
 
         protected override void HandleDeath()
@@ -90,7 +96,7 @@ namespace Parasitus
                 Die(new Vector2(CentrePos.X, rectMask.BottomLeftPos.Y), new Vector2(12, 1));
             else
             {
-                TankDriverAI TDAI = (TankDriverAI)this.ai;
+                TankDriverAI TDAI = (TankDriverAI)this.f;
                 if (TDAI.SceneFading)
                     isDead = true;
                 else
@@ -112,7 +118,7 @@ namespace Parasitus
         {
             camera.RestrictTo1PView = false;
             base.Dispose();
-            ai.Dispose();
+            f.Dispose();
         }
 
         public static void FreeStatics()

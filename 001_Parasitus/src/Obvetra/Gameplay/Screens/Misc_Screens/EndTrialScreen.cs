@@ -43,7 +43,7 @@ namespace Parasitus
         public EndTrialScreen(Parasitus game, bool CanCloseMenu, MenuScreen parent, bool isExit) : base(game, parent)
 		{
             Parasitus.HasSeenNagScreen = true;
-            tex = game.GameScreen.SceneManger.Media.CreateTexture2DFromFile("endtriaalparasitus.png");
+            tex = game.GameScreen.SceneManager.Media.CreateTexture2DFromFile("endtriaalparasitus.png");
             bIsExitGame = isExit;
 
             MenuEntries.Add("Buy Game");

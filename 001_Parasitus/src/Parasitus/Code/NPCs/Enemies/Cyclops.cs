@@ -214,11 +214,11 @@ namespace Parasitus
             if (takingDamage)
             {
                 g = tile.VertColors[0].G;
-                head.SetVertColour(-1, new Color(255, g, g, 255));
+                head.SetVertColour(-1, new Color(255, (int)g, (int)g, 255));
             }
             else
             {
-                head.SetVertColour(-1, new Color(255, g, g, g));
+                head.SetVertColour(-1, new Color(255, (int)g, (int)g, (int)g));
             }
             head.ComputeVertices();
         }
@@ -576,7 +576,7 @@ namespace Parasitus
                 }
 
                 dropFireLit = false;
-                state = States.Attack;
+                state = PatrolStates.Attack;
                 tile.SetAnimation(dirFromHero.X > 0 ? attackAnim + 1 : attackAnim);
                 attackCounter = 0;
             }

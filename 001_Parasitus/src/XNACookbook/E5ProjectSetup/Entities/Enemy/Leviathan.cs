@@ -200,7 +200,7 @@ namespace Parasitus
             byte f = (byte)fade;
             if (hasFaded)
             {
-                tile.SetVertColour(-1, new Color(0, 0, 0, f));
+                tile.SetVertColour(-1, new Color(0, 0, 0, (int)f));
                 if (f == 0)
                     CompletelyFaded();
             }

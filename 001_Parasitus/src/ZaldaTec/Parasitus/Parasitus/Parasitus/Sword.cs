@@ -111,7 +111,7 @@ namespace Parasitus
 
             //Temp
             string file = "coatninjasword.png";
-            if (owner.PlayerDevice == PlayerDevice.Two)
+            if (owner.PlayerDevice == PlayerDevice.GamePad2)
                 file = "coatninjaswordred.png";
             Texture2D texture = SceneManager.Media.CreateTexture2DFromFile(file);
 
@@ -162,7 +162,7 @@ namespace Parasitus
 
                 fireChargeOne.Settings.Duration = new TimeSpan(fireChargeOne.Settings.Duration.Ticks / 8);
 
-                if (owner.PlayerDevice == PlayerDevice.Two)
+                if (owner.PlayerDevice == PlayerDevice.GamePad2)
                     fireChargeOne.Settings.TextureName = "firepurple.png";
                 
                 effFileName = StringHelper.Home + "Effects\\swordCombo2.xml";
@@ -178,7 +178,7 @@ namespace Parasitus
 
                 fireChargeTwo.Settings.Duration = new TimeSpan(fireChargeTwo.Settings.Duration.Ticks / 2);
 
-                if (owner.PlayerDevice == PlayerDevice.Two)
+                if (owner.PlayerDevice == PlayerDevice.GamePad2)
                     fireChargeTwo.Settings.TextureName = "firepurple.png";
 
                 #region Projectile Related
@@ -196,7 +196,7 @@ namespace Parasitus
                 explosionProj.Depth = 2;
                 SceneManager.AddLayer(explosionProj);
 
-                if (owner.PlayerDevice == PlayerDevice.Two)
+                if (owner.PlayerDevice == PlayerDevice.GamePad2)
                     explosionProj.Settings.TextureName = "firepurple.png";
 
                 effFileName = StringHelper.Home + "Effects\\swordCombo3shot.xml";
@@ -209,7 +209,7 @@ namespace Parasitus
                 fireChargeThreeProj.Pos = Vector2.Zero;
                 fireChargeThreeProj.AutoAdding = false;
 
-                if (owner.PlayerDevice == PlayerDevice.Two)
+                if (owner.PlayerDevice == PlayerDevice.GamePad2)
                     fireChargeThreeProj.Settings.TextureName = "firepurple.png";
 
                 fireChargeThreeProj.Depth = 2;

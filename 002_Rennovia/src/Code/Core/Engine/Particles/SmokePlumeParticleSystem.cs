@@ -35,8 +35,8 @@ namespace Rennovia
             settings.MinRotateSpeed = 0.0f;
             settings.MaxRotateSpeed = 0.0f;
 
-            settings.MinColor = new Color(0, 0, 0, (byte)255);
-            settings.MaxColor = new Color(100, 100, 100, (byte)255);
+            settings.MinColor = new Color(0, 0, 0, 255);
+            settings.MaxColor = new Color(100, 100, 100, 255);
 
             settings.MinStartSize = 5;
             settings.MaxStartSize = 10;

@@ -36,7 +36,7 @@ namespace Parasitus
             LoadTile();
             SetVariables();
             takeDamageAnim = anim_Flinch;
-            ai = new GhoulAI(this);
+            f = new GhoulAI(this);
         }
 
         public override void Destroy()
@@ -48,7 +48,7 @@ namespace Parasitus
         public override void Dispose()
         {
             base.Dispose();
-            ai.Dispose();
+            f.Dispose();
         }
 
         public static void FreeStatics()

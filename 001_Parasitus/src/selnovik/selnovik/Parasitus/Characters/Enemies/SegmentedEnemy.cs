@@ -65,9 +65,9 @@ namespace Parasitus
             foreach (Limb limb in actor.Limbs)
             {
                 if (takingDamage)
-                    limb.SetVertColour(-1, new Color(255, val, val, 255));
+                    limb.SetVertColour(-1, new Color(255, (int)val, (int)val, 255));
                 else
-                    limb.SetVertColour(-1, new Color(255, val, val, val));
+                    limb.SetVertColour(-1, new Color(255, (int)val, (int)val, (int)val));
             }
         }
         public override void HandleThrowBack()

@@ -41,8 +41,8 @@ namespace Rennovia
 
             byte color = 64;
             byte color2 = 255;
-            settings.MinColor = new Color(0, 0, color, color);
-            settings.MaxColor = new Color(0, 0, color2, color2);
+            settings.MinColor = new Color(0, 0, (int)color, color);
+            settings.MaxColor = new Color(0, 0, (int)color2, color2);
             
             settings.MinStartSize = 0.1f;
             settings.MaxStartSize = 0.25f;

@@ -38,8 +38,8 @@ namespace Rennovia
 
             byte color = 160;
             byte color3 = 32;
-            settings.MinColor = new Color(color, color, color, 255);
-            settings.MaxColor = new Color(color3, color3, color3, 0);
+            settings.MinColor = new Color((int)color, color, color, 255);
+            settings.MaxColor = new Color((int)color3, color3, color3, 0);
 
             settings.MinStartSize = 10;
             settings.MaxStartSize = 25;

@@ -173,7 +173,7 @@ namespace Parasitus
 
         public override void Update()
         {
-            smokeTrailSystem.Pos = Character.Pos;
+            smokeTrailSystem.Pos = character.Pos;
             switch (state)
             {
                 case TankStates.Wait:
@@ -231,39 +231,39 @@ namespace Parasitus
         {
             if (fireTrailSystem == null)
             {
-                fireTrailSystem = new FireballParticleSystem(Character.SceneManager, Vector3.Zero, camera, 2, "Fireball_Fire", "");
+                fireTrailSystem = new FireballParticleSystem(character.SceneManager, Vector3.Zero, camera, 2, "Fireball_Fire", "");
                 fireTrailSystem.AutoAdding = false;
             }
-            if (!Character.SceneManager.Layers.Contains(fireTrailSystem))
+            if (!character.SceneManager.Layers.Contains(fireTrailSystem))
             {
-                Character.SceneManager.AddLayer(fireTrailSystem);
+                character.SceneManager.AddLayer(fireTrailSystem);
             }
 
             if (smokeTrailSystem == null)
             {
                 string filePath = StringHelper.Home + "Effects\\\\smokeplume.xml";
                 var blar = RennoviaGlobal.GetRootNode(filePath);
-                smokeTrailSystem = new CustomParticleSystem(Character.SceneManager, Vector3.Zero, camera, 2, "Blah_Smoke");
+                smokeTrailSystem = new CustomParticleSystem(character.SceneManager, Vector3.Zero, camera, 2, "Blah_Smoke");
                 smokeTrailSystem.Import(blar);
                 smokeTrailSystem.AutoAdding = false;
             }
-            if (!Character.SceneManager.Layers.Contains(smokeTrailSystem))
+            if (!character.SceneManager.Layers.Contains(smokeTrailSystem))
             {
-                Character.SceneManager.AddLayer(smokeTrailSystem);
+                character.SceneManager.AddLayer(smokeTrailSystem);
             }
 
             if (rocketTrailSystem == null)
             {
-                rocketTrailSystem = new FireTrailParticleSystem(Character.SceneManager, Vector3.Zero, camera, 2, "Rocket_Fire");
+                rocketTrailSystem = new FireTrailParticleSystem(character.SceneManager, Vector3.Zero, camera, 2, "Rocket_Fire");
                 rocketTrailSystem.AutoAdding = false;
                 rocketTrailSystem.Settings.MaxEndSize = 35.0f;
                 rocketTrailSystem.Settings.Duration = TimeSpan.FromSeconds(0.15);
                 rocketTrailSystem.Settings.DurationRandomness = 0.15f;
                 rocketTrailSystem.Settings.TextureName = "smoke.png";
             }
-            if (!Character.SceneManager.Layers.Contains(rocketTrailSystem))
+            if (!character.SceneManager.Layers.Contains(rocketTrailSystem))
             {
-                Character.SceneManager.AddLayer(rocketTrailSystem);
+                character.SceneManager.AddLayer(rocketTrailSystem);
             }
 
             if (smokePuff == null)
@@ -363,8 +363,8 @@ namespace Parasitus
             }
 
             Vector3 shellLaunchPos = Vector3.Zero;
-            shellLaunchPos.Y = Pos.Y - Character.BodyMask.Deviation.Y + 15;
-            shellLaunchPos.X = Pos.X - Character.BodyMask.Deviation.X + 3;
+            shellLaunchPos.Y = Pos.Y - character.BodyMask.Deviation.Y + 15;
+            shellLaunchPos.X = Pos.X - character.BodyMask.Deviation.X + 3;
 
             float smokeDir = FaceRight ? 1 : -1;
             smokeDir *= 0.5f;
@@ -596,7 +596,7 @@ namespace Parasitus
             if (counter > 0.5f)
             {
                 Vector3 velocity = -Vector3.Up * 43f;
-                Vector2 deviation = Vector2.Zero - Character.BodyMask.Deviation;
+                Vector2 deviation = Vector2.Zero - character.BodyMask.Deviation;
 
                 Vector3 pos = Vector3.Zero;
 
