@@ -143,7 +143,7 @@ namespace Rennovia
             if (iBuffer != null)
                 iBuffer.Dispose();
 
-            iBuffer = new DynamicIndexBuffer(Device, typeof(short), maxIndices, BufferUsage.WriteOnly);
+            iBuffer = new DynamicIndexBuffer(Device, IndexElementSize.SixteenBits, maxIndices, BufferUsage.WriteOnly);
             if (continous) SetContinousIndices();
 
             if (iBuffer != null) return true;
