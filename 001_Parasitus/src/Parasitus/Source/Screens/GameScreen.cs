@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Rennovia;
 
@@ -520,9 +519,10 @@ namespace Parasitus
 
             if (overlay == null)
             {
+                bool exitPressed = screenControls["Exit"];
                 if (gameMode == GameMode.None)
                     overlay = new MainMenuScreen(game, false);
-                else if (!objectLayer.IsCutscene && screenControls["Exit"])
+                else if (exitPressed && !objectLayer.IsCutscene)
                     OpenPauseMenu();
                 else if (tutorialScreen != null && (InputHelper.KeyDownContinous(Keys.Back) || InputHelper.GetGamepadButtonDown(GamePadKeys.Back, PlayerDevice.GamePad1)))
                     tutorialScreen.CloseTutorial();

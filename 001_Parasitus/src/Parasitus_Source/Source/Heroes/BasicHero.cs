@@ -72,6 +72,7 @@ namespace Parasitus
         public bool IsAttacking { get { return weapon.IsAttacking; } }
         public bool IsBlocking { get { return blocking.IsBlocking; } }
         public bool IsFlipping { get { return IsAnim(flipAnim); } }
+        public override bool isAirborne { get { return base.isAirborne || states.Contains(WallSliding); } }
         public bool IsWaitingRespawn { get { return waitingRespawn; } }
         public float ReviveCountdown { get { return reviveCountdown; } }
 
@@ -264,9 +265,11 @@ namespace Parasitus
             }
 
             bool runRight = right;
+            bool againstWall = runRight ? Collision.Right : Collision.Left;
             if (isAirborne)
             {
-                PosX += (runRight ? runningSpeed : -runningSpeed) * timeDelta;
+                if (!againstWall)
+                    PosX += (runRight ? runningSpeed : -runningSpeed) * timeDelta;
                 if (!weapon.IsAttacking)
                     Face(runRight);
                 return;
@@ -279,7 +282,8 @@ namespace Parasitus
                 return;
             }
 
-            Pos += WalkDir * (runRight ? runningSpeed : -runningSpeed) * timeDelta;
+            if (!againstWall)
+                Pos += WalkDir * (runRight ? runningSpeed : -runningSpeed) * timeDelta;
             if (!states.Contains(State.run))
                 states.Add(State.run);
             SetRunAnim(runRight);
@@ -319,16 +323,19 @@ namespace Parasitus
             bool wallLeft = Collision.Left && controls["Left", true];
             bool wallRight = Collision.Right && controls["Right", true];
 
-            if (OnGround || !states.Contains(State.fall) || !(wallLeft || wallRight))
+            bool sliding = states.Contains(WallSliding);
+
+            if (OnGround || !(sliding || states.Contains(State.fall)) || !(wallLeft || wallRight))
             {
                 EndWallSlide();
                 return;
             }
 
-            if (!states.Contains(WallSliding))
+            if (!sliding)
             {
                 if (weapon.IsAttacking)
                     weapon.Finish();
+                states.Remove(State.fall);
                 states.Add(WallSliding);
                 leapSpeed = 0;
                 rectMask.SetMaskInfo(wallSlideMaskInfo, false);
@@ -354,7 +361,6 @@ namespace Parasitus
         {
             bool wallOnRight = FaceRight;
             EndWallSlide();
-            states.Remove(State.fall);
             Gravity = 0;
             tile.SetAnimation(wallOnRight ? flipAnim : flipAnim + 1);
             leapSpeed = wallOnRight ? -flipSpeed : flipSpeed;
@@ -385,10 +391,21 @@ namespace Parasitus
                 leapSpeed = Math.Min(0, leapSpeed + decay);
         }
 
+        /// <summary>
+        /// A jump rises without gravity (StartJump) until HandleJump turns it into a fall
+        /// </summary>
+        protected override void OnAirborne()
+        {
+            if (states.Contains(State.jump))
+                return;
+            base.OnAirborne();
+        }
+
         protected override void SetFall()
         {
             if (isDead || isAirborne)
                 return;
+            System.Console.WriteLine("DBG SetFall " + Environment.StackTrace);
             base.SetFall();
             SetFallAnim();
         }
