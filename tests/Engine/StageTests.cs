@@ -74,7 +74,7 @@ namespace ParasitusTests
                 RectangleTerrain body = (RectangleTerrain)zombie.BodyMask.TerrainObject;
                 float startY = host.Run(() => body.MainRect.Y2);
 
-                Assert.True(host.FramesUntil(() => body.OnGround, 300));
+                Assert.True(host.FramesUntil(() => body.OnGround, 120));
                 host.Frames(10);
                 host.Run(() =>
                 {

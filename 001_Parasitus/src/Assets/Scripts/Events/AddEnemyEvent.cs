@@ -53,6 +53,9 @@ namespace Parasitus
                     case EnemyType.Frank:
                         enemy = new Frank(owner, 1, level);
                         break;
+                    case EnemyType.Worm:
+                        enemy = new Worm(owner, 1, level);
+                        break;
                     case EnemyType.Zombie:
                         enemy = new Zombie(owner, 10, level);
                         break;

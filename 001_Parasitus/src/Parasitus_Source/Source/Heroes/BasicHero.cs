@@ -190,11 +190,10 @@ namespace Parasitus
             if (blocking.IsBlocking)
                 return;
 
-            if (CheckJumpInput())
-                Jump();
-
             CheckCrawl();
             CheckRun();
+            if (CheckJumpInput())
+                Jump();
             CheckWallSlide();
             CheckStand();
         }
@@ -405,7 +404,6 @@ namespace Parasitus
         {
             if (isDead || isAirborne)
                 return;
-            System.Console.WriteLine("DBG SetFall " + Environment.StackTrace);
             base.SetFall();
             SetFallAnim();
         }

@@ -149,6 +149,8 @@ namespace Parasitus
             MenuEntries.Clear();
             MenuEntries.Add("Yes - Clear ALL save games and unlocks!");
             MenuEntries.Add("No - Cancel");
+
+            _selectedEntry = 1;
         }
         private void selectClearDataPage(int entryIndex)
         {
