@@ -40,6 +40,11 @@ namespace ParasitusTests
                 MenuDriver.Press(host, "Cancel");
                 Assert.Null(MenuDriver.Overlay(menu));
 
+                MenuDriver.Choose(host, "Trial Game");
+                Assert.IsType<ChooseDifficultyScreen>(MenuDriver.Overlay(menu));
+                MenuDriver.Press(host, "Cancel");
+                Assert.Null(MenuDriver.Overlay(menu));
+
                 MenuDriver.Choose(host, "Buy Full Game");
                 Assert.Equal(new[] { "Buy Game", "Return" }, MenuDriver.Entries(MenuDriver.Overlay(menu)));
                 MenuDriver.Choose(host, "Return");
@@ -151,12 +156,14 @@ namespace ParasitusTests
             MainMenuScreen menu = MenuDriver.WaitForMainMenu(host);
             string folder = Path.Combine(host.SaveDirectory, "Parasitus");
             host.Run(() => host.Game.GameScreen.SaveGameSystem.NewGame());
+            ParasitusGame.CurrentUnlockedCombo = 2;
             Assert.True(File.Exists(Path.Combine(folder, "savgam_1p.sav")));
 
             MenuDriver.Choose(host, "Settings");
             MenuDriver.Choose(host, "Clear Save Data");
             MenuDriver.Choose(host, "Yes - Clear ALL save games and unlocks!");
             Assert.False(File.Exists(Path.Combine(folder, "savgam_1p.sav")));
+            Assert.Equal(0, ParasitusGame.CurrentUnlockedCombo);
             Assert.True(host.Run(() => !host.Game.GameScreen.SaveGameSystem.HasOnePlayerSave));
 
             MenuDriver.Choose(host, "Back");

@@ -82,6 +82,7 @@ namespace Parasitus
 
             eventInterpreter = new ParasitusEventInterpreter();
             saveGameSystem = new SaveGameSystem(game);
+            game.RequestStorageDeviceAsync(saveGameSystem.AsyncReadSaveGames, false);
             highScoreSystem = new HighScoreSystem(game);
 
             player1MenuControls = CreateMenuControls(PlayerDevice.GamePad1);
