@@ -99,6 +99,7 @@ namespace Rennovia
             this.activating = true;
 
             this.stageTile.CurrentAnimation.CurFrame = 0;
+            this.stageTile.CurrentAnimation.Reverse = false;
             this.stageTile.Animate = false;
             this.owner.LockHeroControls();
            

@@ -704,6 +704,9 @@ namespace Rennovia
 		/// </summary>
 		public void HandleActive() {
 
+			if (!activated)
+				return;
+
 			timeCounter += timeDelta;
 			
 			if (timeCounter > duration) {

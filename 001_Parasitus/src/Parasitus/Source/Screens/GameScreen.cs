@@ -190,12 +190,7 @@ namespace Parasitus
 
         protected void SwitchStage(string stageName, bool bStageClear)
         {
-            if (stageName == "gotomainmenu")
-            {
-                CloseOverlay();
-                LoadStage(GameConfig.GetStageByName(menuStageName));
-            }
-            else if (stageName == "gotobuygamescreen")
+            if (stageName == "gotobuygamescreen")
             {
                 if (!(overlay is BuyGameScreen))
                 {
@@ -213,6 +208,11 @@ namespace Parasitus
                     CloseOverlay();
                     overlay = new StageClearScreen(game, stageName);
                 }
+            }
+            else if (stageName == "gotomainmenu")
+            {
+                CloseOverlay();
+                LoadStage(GameConfig.GetStageByName(menuStageName));
             }
             else
             {
@@ -239,7 +239,7 @@ namespace Parasitus
             string stageName = nextStageName;
             nextStageName = null;
             CloseOverlay();
-            LoadStage(GameConfig.GetStageByName(stageName));
+            SwitchStage(stageName, false);
         }
 
         protected void LoadStage(GameStage stage)

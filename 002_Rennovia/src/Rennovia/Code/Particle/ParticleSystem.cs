@@ -183,6 +183,9 @@ namespace Rennovia
         public override void Import(XElement node)
         {
             base.Import(node);
+            XElement item = RennoviaGlobal.FirstElement(node.Elements("Pos"));
+            if (item != null)
+                Pos = MathFunctions.Vector2FromString(item.Value);
             settings.Import(node);
             Reinitialize();
         }
