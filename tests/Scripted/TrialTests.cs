@@ -18,7 +18,7 @@ namespace ParasitusTests
         }
 
         /// <summary>
-        /// Starts the first stage, lets a while of play pass, then runs out the trial event's four-minute timer at once
+        /// Starts the first stage, plays past its title card, then runs out the trial event's four-minute timer at once
         /// </summary>
         private void PlayUntilTheTrialTimeRunsOut(bool bought)
         {

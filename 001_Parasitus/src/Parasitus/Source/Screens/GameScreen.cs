@@ -337,6 +337,12 @@ namespace Parasitus
             if (!objectLayer.FocusOnHero && menuScrollCounter >= menuScrollTime)
                 camera.SynchronizeToPos(spawn, map.MinPoint, map.MaxPoint, objectLayer, true);
 
+            foreach (Character c in objectLayer.Characters)
+            {
+                if (c is Tank)
+                    ((Tank)c).IsTrainTank = map.Name == "TrainRide";
+            }
+
             Event e = null;
             switch (map.Name)
             {
