@@ -70,7 +70,7 @@ namespace ParasitusTests
             Press(host, "Confirm");
         }
 
-        private static object Field(object target, string name)
+        public static object Field(object target, string name)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {

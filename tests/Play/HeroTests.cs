@@ -172,6 +172,8 @@ namespace ParasitusTests
                     Assert.True(Layer.Is2Player);
                     Assert.Same(first, second.OtherHero);
 
+                    foreach (Character enemy in Layer.Characters.FindAll(c => !c.IsHero))
+                        enemy.Dispose();
                     first.TeleportSpawn(first.Pos + new Vector2(200, 0));
                     second.ForceTakeDamage(null, second.MaxHealth, false);
                 });

@@ -5,7 +5,7 @@ namespace Rennovia
     /// </summary>
     public static class States
     {
-        public const int Walk = State.walk;
+        public const int Walk = State.run;
         public const int Stand = 15;
         public const int CloudStand = 16;
         public const int CloudWalk = 17;

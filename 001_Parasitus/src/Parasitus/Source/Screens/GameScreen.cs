@@ -356,6 +356,9 @@ namespace Parasitus
                     AddMapEvent(new KnowkDownEvent(60, objectLayer, "KnockDown"));
                     e = new TellRetardsToWallJump(100, objectLayer, "WallJumpHint");
                     break;
+                case "Skyway1":
+                    e = new DeathPitEvent(objectLayer, new Vector2(1960, 352), new Vector2(80, 32), "DeathPit");
+                    break;
                 case "TutorialRoom":
                     if (Parasitus.EnableTutorialMode && tutorialScreen == null)
                     {
