@@ -51,5 +51,26 @@ namespace ParasitusTests
                 Assert.True(splashed, "the hero did not splash in the water");
             }
         }
+
+        /// <summary>
+        /// The sword's hits break the wall before the mountain's exit, and its terrain no longer stops the hero.
+        /// </summary>
+        [Fact]
+        public void SwordHitsBreakTheMountainWall()
+        {
+            using (Arena arena = new Arena(host, "Mountain", "MountainPeak"))
+            {
+                RectangleTerrain wall = host.Run(() => (RectangleTerrain)arena.Layer.CurrentMap.FindObject("BreakableWall"));
+                host.Run(() =>
+                {
+                    foreach (Character enemy in arena.Layer.Characters.FindAll(c => !c.IsHero))
+                        enemy.Dispose();
+                });
+                arena.PlaceHero(2920);
+                for (int i = 0; i < 40 && host.Run(() => arena.Layer.Terrain.CollisionObjects.Contains(wall)); i++)
+                    PlayDriver.Tap(host, arena.Hero, "Fire");
+                Assert.False(host.Run(() => arena.Layer.Terrain.CollisionObjects.Contains(wall)), "the wall did not break");
+            }
+        }
     }
 }

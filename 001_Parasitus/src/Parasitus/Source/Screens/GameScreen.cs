@@ -33,6 +33,7 @@ namespace Parasitus
         protected bool initialized;
 
         protected TutorialScreen tutorialScreen;
+        protected LightningSystem lightning;
         protected TrialCutEvent trialCutEvent;
 
         protected string pendingStage;
@@ -343,6 +344,12 @@ namespace Parasitus
                     ((Tank)c).IsTrainTank = map.Name == "TrainRide";
             }
 
+            if (lightning != null)
+            {
+                sceneManager.RemoveAndDisposeLayer(lightning);
+                lightning = null;
+            }
+
             Event e = null;
             switch (map.Name)
             {
@@ -355,6 +362,11 @@ namespace Parasitus
                 case "TrainWreck":
                     AddMapEvent(new KnowkDownEvent(60, objectLayer, "KnockDown"));
                     e = new TellRetardsToWallJump(100, objectLayer, "WallJumpHint");
+                    break;
+                case "MountainPeak":
+                    lightning = new LightningSystem(sceneManager, Vector3.Zero, camera, 1, "Lightning");
+                    sceneManager.AddLayer(lightning);
+                    objectLayer.AddDestroyableTile((Tile)map.FindObject("BreakableWallTile"), (RectangleTerrain)map.FindObject("BreakableWall"), null);
                     break;
                 case "Skyway1":
                     e = new DeathPitEvent(objectLayer, new Vector2(1960, 352), new Vector2(80, 32), "DeathPit");
