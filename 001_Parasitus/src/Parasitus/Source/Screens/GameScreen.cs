@@ -227,9 +227,7 @@ namespace Parasitus
                 return;
 
             CloseOverlay();
-            HighScoreScreen scoreScreen = new HighScoreScreen(game, false, null, HSScreenMode.NEW_HIGH_SCORE, 0);
-            if (nextStageName != null)
-                overlay = scoreScreen;
+            overlay = new HighScoreScreen(game, false, null, HSScreenMode.NEW_HIGH_SCORE, 0);
         }
 
         public void SetNextStage()
@@ -492,8 +490,7 @@ namespace Parasitus
 
         public void CloseBuyGameScreen()
         {
-            CloseOverlay();
-            objectLayer.PauseScene(false);
+            CancelMenu();
         }
 
         /// <summary>
