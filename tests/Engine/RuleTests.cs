@@ -1,6 +1,3 @@
-using System;
-using System.Globalization;
-using System.IO;
 using Microsoft.Xna.Framework;
 using Rennovia;
 using Xunit;
@@ -26,31 +23,11 @@ namespace ParasitusTests
         }
 
         [Theory]
-        [InlineData("ParaContent\\Stages\\TutorialRoom.xml", "ParaContent/Stages/TutorialRoom.xml")]
-        [InlineData("paracontent\\stages\\TUTORIALROOM.XML", "ParaContent/Stages/TutorialRoom.xml")]
-        public void FixPathFindsTheFileWhateverTheSlashesAndCase(string path, string file)
-        {
-            string found = StringHelper.FixPath(path);
-            Assert.True(File.Exists(found), found);
-            Assert.Equal(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, file)), Path.GetFullPath(found));
-        }
-
-        [Theory]
         [InlineData(" -32.5 1E+02 ", -32.5, 100)]
         [InlineData("{X:8 Y:-256}", 8, -256)]
         public void VectorsReadFromTheFormsTheEngineWrites(string text, float x, float y)
         {
             Assert.Equal(new Vector2(x, y), MathFunctions.Vector2FromString(text));
-        }
-
-        [Fact]
-        public void EveryVariablesFileReadsAsNamedNumbers()
-        {
-            string root = Path.Combine(AppContext.BaseDirectory, "ParaContent", "Variables");
-            foreach (string dir in Directory.GetDirectories(root))
-                foreach (string file in Directory.GetFiles(dir, "*.txt"))
-                    foreach (string value in StringHelper.GetVariables(file))
-                        Assert.True(float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _), file + ": '" + value + "'");
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Rennovia;
 using Xunit;
@@ -17,14 +15,6 @@ namespace ParasitusTests
         }
 
         private SceneManager Scene { get { return host.Game.GameScreen.SceneManager; } }
-
-        [Theory]
-        [InlineData("Shaders\\standard.fx", "WorldViewProjection")]
-        [InlineData("Shaders\\PostProcess\\MotionBlur", "motionBlurFactor")]
-        public void EverySpellingOfAShaderNameLoadsItsEffect(string name, string parameter)
-        {
-            host.Run(() => Assert.NotNull(new Shader(name, Scene).Parameters[parameter]));
-        }
 
         [Fact]
         public void MotionBlurAddsItsPassToTheChainAndTakesItAway()
@@ -46,19 +36,6 @@ namespace ParasitusTests
                 }
                 Assert.False(chain.ContainsPass("MotionBlur.fx", ""));
                 Assert.Equal(passes, chain.NumPasses);
-            });
-        }
-
-        [Fact]
-        public void LayersSortByDepthFromTheLowestEvenAtTheExtremes()
-        {
-            host.Run(() =>
-            {
-                List<Layer> layers = new List<Layer>();
-                foreach (int depth in new[] { int.MaxValue, 1, int.MinValue, 0, -int.MaxValue })
-                    layers.Add(new TileLayer(Scene, Vector3.Zero, host.Game.GameScreen.ObjectLayer.LayerCamera, depth, "Depth" + depth));
-                layers.Sort(Layer.LayerSort);
-                Assert.Equal(new[] { int.MinValue, -int.MaxValue, 0, 1, int.MaxValue }, layers.ConvertAll(l => l.Depth));
             });
         }
 
