@@ -1,4 +1,5 @@
 using System.IO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Parasitus;
@@ -24,6 +25,32 @@ namespace ParasitusTests
             MainMenuScreen menu = MenuDriver.WaitForMainMenu(host);
 
             Assert.Equal(new[] { "Trial Game", "Controls / Help", "High Scores", "Settings", "Buy Full Game", "Exit" }, MenuDriver.Entries(menu));
+        }
+
+        [Fact]
+        public void TitleHeartBeatsBehindTheMainMenuAndGoesWithItWhenAStageLoads()
+        {
+            MenuDriver.WaitForMainMenu(host);
+            GameScreen screen = host.Game.GameScreen;
+            TweenActor heart = (TweenActor)host.Run(() => screen.SceneManager.FindLayer("Heart", true));
+            Tile panel = SceneSteps.Field<Tile>(SceneSteps.Field<object>(screen, "titleScreen"), "white");
+            Assert.Contains(heart, screen.SceneManager.Layers);
+            Assert.Contains(panel, screen.ObjectLayer.TileLayer.Tiles);
+            Vector2 scale = heart.Limbs[0].Scale;
+            Assert.True(SceneSteps.Until(host, () => heart.Limbs[0].Scale != scale, 60));
+
+            try
+            {
+                host.Run(() => screen.StartStage("Intro"));
+                SceneSteps.Run(host, 2);
+                Assert.DoesNotContain(heart, screen.SceneManager.Layers);
+                Assert.DoesNotContain(panel, screen.ObjectLayer.TileLayer.Tiles);
+            }
+            finally
+            {
+                SceneSteps.BackToMainMenu(host);
+            }
+            Assert.NotNull(host.Run(() => screen.SceneManager.FindLayer("Heart", true)));
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace Parasitus
         protected bool initialized;
 
         protected TutorialScreen tutorialScreen;
+        private TitleScreen titleScreen;
         protected LightningSystem lightning;
         protected TrialCutEvent trialCutEvent;
 
@@ -163,7 +164,7 @@ namespace Parasitus
             string mapName = stage.DefaultLevel;
             for (int i = 0; i < stage.MapList.Length; i++)
             {
-                if (GameConfig.sStartupLevelFile != "" && stage.MapList[i].EndsWith(GameConfig.sStartupLevelFile))
+                if (GameConfig.sStartupLevelFile != "" && stage.MapList[i].EndsWith("\\" + GameConfig.sStartupLevelFile))
                     mapName = stage.MapNameList[i];
             }
             Vector2 spawn = GameConfig.sStartupSpawn == Vector2.Zero ? stage.GetLevelSpawn(mapName) : GameConfig.sStartupSpawn;
@@ -258,6 +259,11 @@ namespace Parasitus
                 sceneManager.RemoveAndDisposeLayer(tutorialScreen);
                 tutorialScreen = null;
             }
+            if (titleScreen != null)
+            {
+                titleScreen.Dispose();
+                titleScreen = null;
+            }
             if (gameMode == GameMode.None && trialCutEvent != null)
             {
                 objectLayer.RemoveEvent(trialCutEvent);
@@ -294,6 +300,7 @@ namespace Parasitus
 
             if (gameMode == GameMode.None)
             {
+                titleScreen = new TitleScreen(this);
                 SoundEngine.PauseBGM();
             }
             else
@@ -525,7 +532,7 @@ namespace Parasitus
             if (!initialized)
             {
                 initialized = true;
-                if (GameConfig.sStartupStage != "")
+                if (GameConfig.sStartupStage != "" && !Guide.IsTrialMode)
                     StartupOverride();
             }
 
@@ -559,6 +566,9 @@ namespace Parasitus
                 menuScrollCounter = Math.Min(menuScrollCounter + elapsed, menuScrollTime);
                 camera.PosTarget = new Vector3(Vector2.Lerp(menuScrollFrom, menuScrollTo, menuScrollCounter / menuScrollTime), camera.PosZ);
             }
+
+            if (titleScreen != null)
+                titleScreen.Update();
 
             sceneManager.Update();
 

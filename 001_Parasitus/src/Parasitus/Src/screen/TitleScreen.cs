@@ -39,5 +39,14 @@ namespace Parasitus
         {
             objectLayer.LayerCamera.Update(0);
         }
+
+        /// <summary>
+        /// Takes the panel and the heart out of the scene
+        /// </summary>
+        public void Dispose()
+        {
+            objectLayer.TileLayer.RemoveTile(white);
+            sceneManager.RemoveAndDisposeLayer(heart);
+        }
     }
 }
