@@ -85,6 +85,9 @@ namespace ParasitusTests
                 Assert.True(arena.Run(600, () => arena.Layer.BlockadeEnabled && tank.IsActive && arena.Hurt > 0), "the tank did not fight");
 
                 TankDriver driver = host.Run(() => ((TankAI)tank.AI).Driver);
+                bool hid = false;
+                Assert.True(arena.Run(1500, () => (hid |= driver.IsHiding) && !driver.IsHiding && driver.Visible && driver.Tile.Visible),
+                    "the driver did not come up again after hiding");
                 Assert.True(arena.Run(3000, () =>
                 {
                     if (!driver.IsDead)

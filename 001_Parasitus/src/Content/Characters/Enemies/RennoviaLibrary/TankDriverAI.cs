@@ -379,6 +379,8 @@ namespace Parasitus
 		{
 			state = DriverStates.Emerge;
 			Counter = 0;
+			character.Visible = true;
+			character.Tile.Visible = true;
 			
 			if ( dirFromHero.X > 0.0f )
 			{
