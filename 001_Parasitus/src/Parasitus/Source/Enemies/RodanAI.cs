@@ -431,7 +431,10 @@ namespace Parasitus
             if (distFromHero < 124)
             {
                 if (((BasicHero)hero).IsBlocking || ((BasicHero)hero).IsAttacking)
+                {
                     SetSmokeTeleport();
+                    return;
+                }
             }
             if (distFromHero < 16 || awayFromHero)
             {
