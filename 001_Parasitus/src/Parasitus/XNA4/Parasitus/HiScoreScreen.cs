@@ -285,7 +285,7 @@ namespace Parasitus {
 					        iEditingCharIndex = 0;
 				        }
 			        }
-			        if (controls["Confirm",false]) {				
+			        if (iEditingCharPos < maxNameChars && controls["Confirm",false]) {				
 				        aEditNameChars[iEditingCharPos] = aEditChars[iEditingCharIndex];
 				        iEditingCharPos++;
 				        if(iEditingCharPos==maxNameChars) {				
@@ -302,7 +302,7 @@ namespace Parasitus {
 					        game.RequestStorageDeviceAsync( new StorageReadyCallback(saveHighScoreEntry), true );
 				        }
 			        }
-                    if (controls["Cancel",false]) {				
+                    if (iEditingCharPos < maxNameChars && controls["Cancel",false]) {				
                         aEditNameChars[iEditingCharPos]=' ';
 				        iEditingCharPos--;
 				        if( iEditingCharPos<0) {					
