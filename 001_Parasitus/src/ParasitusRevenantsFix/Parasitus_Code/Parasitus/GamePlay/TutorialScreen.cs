@@ -414,6 +414,7 @@ namespace Parasitus
                         SetOnTextFinish();
                     }
 
+                    currentChar = textBuffer[curBuffer].Length;
                     counter = currentChar; // So we can't keep accumulating
                     fillCounter += timeDelta;
                 }
