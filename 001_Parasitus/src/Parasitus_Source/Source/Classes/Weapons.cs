@@ -261,7 +261,7 @@ namespace Parasitus
                 {
                     if (obj.AttachedToCharacter && obj.OwnerCharacter!=null)
                     {
-                        if(((Hero)obj.OwnerCharacter).TryBlock(Pos, strength))
+                        if((obj.OwnerCharacter is Hero) && ((Hero)obj.OwnerCharacter).TryBlock(Pos, strength))
                         {
                             Deactivate();
                             return;
