@@ -244,10 +244,10 @@ namespace Parasitus
                     Color[] textureData = tile.Owner.SceneManager.Media.GetTextureData(tile.Texture);
 
                     //iterate the rows of the textures with the rows of the frame
-                    for (uint fY = frameYTop; fY <= frameYBottom; fY++)
+                    for (uint fY = frameYTop; fY < frameYBottom; fY++)
                     {
                         uint yMult = fY * (uint)tile.Texture.Width;
-                        for (uint fX = frameXLeft; fX <= frameXRight; fX++)
+                        for (uint fX = frameXLeft; fX < frameXRight; fX++)
                         {
                             //is this enough indexing?
                             uint texIndex = yMult + fX;
@@ -297,7 +297,7 @@ namespace Parasitus
                     for (int fY = frameYBottom-1; fY > -1; fY--)
                     {
                         int yMult = fY * tile.Texture.Width;
-                        for (int fX = frameXLeft; fX <= frameXRight; fX++)
+                        for (int fX = frameXLeft; fX < frameXRight; fX++)
                         {
                             //is this enough indexing?
                             int texIndex = yMult + fX;
