@@ -134,10 +134,10 @@ namespace Rennovia
 			switch (fontAlignment)
 			{
 				case Alignment.Center:
-					alignedPos.X -= textSize.X / 2.0f;
+					alignedPos.X -= textSize.X * baseScale * fontScale / 2.0f;
 					break;
 				case Alignment.Right:
-					alignedPos.X -= textSize.X;
+					alignedPos.X -= textSize.X * baseScale * fontScale;
 					break;
 				default:
 					break;
@@ -193,7 +193,7 @@ namespace Rennovia
 				{
 					drawScale = scaledTextSize.Y / textSize.Y;
 				}
-				sb.DrawString(font, character, alignedPos2, borderColour, 0.0f, Vector2.Zero, drawScale, SpriteEffects.None, 0.0f);
+				sb.DrawString(font, character, alignedPos2, borderColour, 0.0f, Vector2.Zero, drawScale * scale, SpriteEffects.None, 0.0f);
 
 				textPos.X = alignedPos2.X + scaledTextSize.X / 2 - textSize.X / 2;
 				textPos.Y = alignedPos2.Y + scaledTextSize.Y / 2 - textSize.Y / 2;
