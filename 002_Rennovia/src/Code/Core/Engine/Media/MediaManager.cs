@@ -129,7 +129,7 @@ namespace Rennovia
 
             for (int i = 0; i < textureList.Count; i++)
             {
-                if (textureList[i].Name.Equals(path, StringComparison.OrdinalIgnoreCase))
+                if (path.Equals(textureList[i].Name, StringComparison.OrdinalIgnoreCase))
                 {
                     return textureList[i];
                 }
@@ -208,7 +208,8 @@ namespace Rennovia
             for (int i = 0; i < colTexBufferList.Count; ++i)
                 colTexBufferList[i].Dispose();
 
-            colTexBufferList.Clear();
+            if (unloadAll)
+                colTexBufferList.Clear();
 
             LogFile.WriteLine("Done.");
         }
