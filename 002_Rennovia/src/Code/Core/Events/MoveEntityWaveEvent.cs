@@ -95,7 +95,7 @@ namespace Rennovia
                 distance = Vector2.Distance(entity.Pos, destPos);
 
 
-            if (entity.PosX > destPos.X)
+            if (distance <= speed.Speed)
             {
                 foreach(Event e in onDestEvents)
                     e.Activate(entity.Pos.ToString());
