@@ -371,6 +371,7 @@ namespace Rennovia
                 layerList[i].Dispose();
                 layerList.RemoveAt(i);
             }
+            objLayer = null;
             if (bUnloadContent)
             {
                 mediaManager.UnloadContent(true);
