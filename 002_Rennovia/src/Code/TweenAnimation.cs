@@ -188,7 +188,7 @@ namespace Rennovia
 			frameList.Remove(frame);
 
 			// Move to an existing frame if one is now direct current.
-			currentFrame = frameList.IndexOf(FindKeyframeDuring(time));
+			currentFrame = Math.Max(0, frameList.IndexOf(FindKeyframeDuring(time)));
 		}
 
 		public TweenFrame FindKeyframeAt(float time)
