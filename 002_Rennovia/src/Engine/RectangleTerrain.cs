@@ -137,8 +137,8 @@ namespace Rennovia
 
             bottom.X = pos.X + dev ;
             bottom.Y = pos.Y + halfDimY;
-            bottom.Width = halfDimX - dev * 2;
-            bottom.Height = dimensions.Y;
+            bottom.Width = Dimensions.X - dev * 2;
+            bottom.Height = halfDimY;
 
 
             hillCheck.X = pos.X;
