@@ -402,6 +402,7 @@ namespace Rennovia
 			activeHazardLayer.Clear();
 			foreach (DestroyableTile tile in destroyableTiles)
 				tile.Dispose(this);
+			destroyableTiles.Clear();
 		}
 		#endregion
 

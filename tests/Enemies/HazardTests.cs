@@ -71,6 +71,7 @@ namespace ParasitusTests
                     PlayDriver.Tap(host, arena.Hero, "Fire");
                 Assert.False(host.Run(() => arena.Layer.Terrain.CollisionObjects.Contains(wall)), "the wall did not break");
             }
+            Assert.Empty(host.Run(() => host.Game.GameScreen.ObjectLayer.DestroyableTiles));
         }
     }
 }
