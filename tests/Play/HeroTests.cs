@@ -181,8 +181,10 @@ namespace ParasitusTests
                 Assert.True(host.Run(() => second.IsDead && second.ReviveCountdown > 0));
 
                 Assert.True(host.FramesUntil(() => !second.IsDead, 3000));
+                host.Frames(5);
                 host.Run(() =>
                 {
+                    Assert.Equal(Layer.LayerCamera.Position.X, Layer.LayerCamera.Target.X, 1.0);
                     Assert.Equal(BasicHero.DefaultLives - 1, second.Lives);
                     Assert.InRange(second.PosX, first.PosX - 40, first.PosX + 40);
                 });

@@ -154,11 +154,13 @@ namespace Rennovia
                 if (UsingSecondCamera) 
                     p2Camera.PosTarget = value; 
                 else
+                {
                     Position = value;
 
-                target.X = value.X;
-                target.Y = value.Y;
-                target.Z = 0;
+                    target.X = value.X;
+                    target.Y = value.Y;
+                    target.Z = 0;
+                }
             }
         }
 
@@ -540,6 +542,8 @@ namespace Rennovia
                 PersHeight = PersHeight,
                 Position = Position,
                 Target = Target,
+                IsFlat = IsFlat,
+                FOV = FOV,
             };
         }
 
