@@ -379,7 +379,8 @@ namespace Rennovia
         {
             if (IgnoreGravity)
                 return;
-            states.Add(State.fall);
+            if (!states.Contains(State.fall))
+                states.Add(State.fall);
             ResetFromCrawl();
             MaskIgnoreGravity = false;
         }
