@@ -104,6 +104,9 @@ namespace Rennovia
             if (numberString == null)
                 return "";
 
+            if (numberString.IndexOf('.') < 0)
+                return numberString;
+
             int removeStart = numberString.Length - 1;
 
             int i;
@@ -190,6 +193,8 @@ namespace Rennovia
             foreach (string var in vars)
             {
                 string[] ext = var.Split(':');
+                if (ext.Length < 2)
+                    continue;
 
                 varList.Add(ext[1]);
             }
