@@ -45,6 +45,18 @@ namespace Rennovia
             input = RennoviaGlobal.FirstElement(source.Descendants("Fullscreen"));
             if (input != null)
                 FullScreen = Convert.ToBoolean(input.Value);
+
+            input = RennoviaGlobal.FirstElement(source.Descendants("VSync"));
+            if (input != null)
+                VSync = Convert.ToBoolean(input.Value);
+
+            input = RennoviaGlobal.FirstElement(source.Descendants("Bloom"));
+            if (input != null)
+                Bloom = Convert.ToBoolean(input.Value);
+
+            input = RennoviaGlobal.FirstElement(source.Descendants("Filtering"));
+            if (input != null)
+                Filtering = Convert.ToBoolean(input.Value);
         }
 
         public void Export(XmlWriter writer)
