@@ -85,7 +85,7 @@ namespace Rennovia
         public bool Reverse
         {
             get { return reverse; }
-            set { reverse = value; finished = curFrame == 0; }
+            set { reverse = value; finished = reverse && curFrame == 0; }
         }
 
         public string Name
@@ -127,6 +127,8 @@ namespace Rennovia
         public FrameAnimation(int startFrame, bool loopAnimation)
         {
             this.frames = new List<Frame>();
+            this.startFrame = startFrame;
+            this.curFrame = startFrame;
             this.loop = loopAnimation;
             this.finished = false;
             this.reverse = false;
