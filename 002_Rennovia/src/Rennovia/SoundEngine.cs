@@ -89,7 +89,7 @@ namespace Rennovia
 
         public static bool IsPlaying(string name)
         {
-            return soundBank.GetCue(name).IsPlaying;
+            return bgm != null && bgm.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase) && bgm.IsPlaying;
         }
 
         public static Cue GetCue(string name)
