@@ -48,6 +48,7 @@ namespace Rennovia
         public void SetTesselation(int tesselationDegree)
         {
             degree = tesselationDegree;
+            quadList.Clear();
             numQuads = (int)Math.Pow(2.0f, degree - 1);
             float perAxis = 1.0f / this.perAxis;
             quadWidth = width * perAxis;
