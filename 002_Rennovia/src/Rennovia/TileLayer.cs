@@ -159,6 +159,9 @@ namespace Rennovia
         public override void Import(XElement node)
         {
             base.Import(node);
+            XElement shadowNode = node.Element("ShadowMode");
+            if (shadowNode != null)
+                shadowMode = (ShadowMode)Enum.Parse(typeof(ShadowMode), shadowNode.Value);
             IEnumerable<XElement> collNodes = node.Descendants("Tile");
             foreach (XElement n in collNodes) //Go through each Tile node
             {
