@@ -127,7 +127,7 @@ namespace Rennovia
 
 		public static void ConvertCameraDimensions(Vector2 inDim, ref Vector2 outDim)
 		{
-			ConvertDimensions(UIBaseScaleWidth, UIBaseScaleHeight, inDim, ref outDim);
+			ConvertDimensions(CameraBaseScaleWidth, CameraBaseScaleHeight, inDim, ref outDim);
 		}
 
 		public static void ConvertDimensions(float origScaleWidth, float origScaleHeight, Vector2 inDim, ref Vector2 outDim)
