@@ -234,7 +234,7 @@ namespace Rennovia
 		/// <returns></returns>
 		public bool EqualsKeyCombination(Keys[] keyComp)
         {
-			if (keyComb.Length != keyComp.Length)
+			if (keyComb == null || keyComp == null || keyComb.Length != keyComp.Length)
 			{
 
 				return false;
@@ -272,7 +272,7 @@ namespace Rennovia
 		/// <returns></returns>
 		public bool EqualsButtonCombination(GamePadKeys[] keyComp) {
 
-			if (buttonComb.Length != keyComp.Length) {
+			if (buttonComb == null || keyComp == null || buttonComb.Length != keyComp.Length) {
 
 				return false;
 
