@@ -239,7 +239,7 @@ namespace Rennovia
                 testVerts[3] = new Vector2(testVerts[3].X, testVerts[3].Y + 1f);
 
                 //Edge must be vertical
-                if (Vector2.Normalize(verts[nextIndex] - verts[i]).Y < 0.75)
+                if (Math.Abs(Vector2.Normalize(verts[nextIndex] - verts[i]).Y) < 0.75)
                     continue;
 
                 if (MathFunctions.IsColliding2(vectors, testVerts))
@@ -477,11 +477,11 @@ namespace Rennovia
         {
             base.Export(writer);
             writer.WriteElementString("Pos", Pos.ToString());
-            writer.WriteElementString("Mass", Mass.ToString());
+            writer.WriteElementString("Mass", Mass.ToString(CultureInfo.InvariantCulture.NumberFormat));
             writer.WriteElementString("Rotation", Rotation3D.ToString());
             writer.WriteElementString("IsStatic", IsStatic.ToString());
             writer.WriteElementString("IsSolid", IsSolid.ToString());
-            writer.WriteElementString("Explosiveness", explosiveness.ToString());
+            writer.WriteElementString("Explosiveness", explosiveness.ToString(CultureInfo.InvariantCulture.NumberFormat));
             writer.WriteElementString("CanClimb", CanClimb.ToString());
             foreach (TransformableObject transform in attachedTransformable)
                 writer.WriteElementString("TransformableObject", transform.Name);
