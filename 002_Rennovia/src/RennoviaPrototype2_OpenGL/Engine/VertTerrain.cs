@@ -97,7 +97,7 @@ namespace Rennovia
         {
             verts.Clear();
             verts.AddRange(v);
-            drawVerts = null;
+            CreatePhysicalEntities(mass);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace Rennovia
             if (verts.Count < 1) return;
 
             int j = 0;
-            for (int i = drawVerts.Length - 1; i > -1; i--)
+            for (int i = Math.Min(drawVerts.Length, verts.Count) - 1; i > -1; i--)
             {
                 Vector3 pos = new Vector3(verts[i], 0);
                 drawVerts[i].Position = pos;
