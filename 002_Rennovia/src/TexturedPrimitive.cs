@@ -211,6 +211,7 @@ namespace Rennovia
         {
             for (int i = 0; i < 4; i++)
                 vertCol[i] = new Color(VertColors[i].R, VertColors[i].G, VertColors[i].B, alpha).ToVector4();
+            isChanged = true;
         }
         public void SetVertColour(int index, Color col)
         {
