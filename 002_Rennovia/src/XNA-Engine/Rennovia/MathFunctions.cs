@@ -521,7 +521,25 @@ namespace Rennovia
                 }
             }
 
+            if (ANum > 0 && BNum > 0 &&
+                (PointInPolygon(A[0], B) || PointInPolygon(B[0], A)))
+                return true;
+
             return false;
+        }
+
+        private static bool PointInPolygon(Vector2 p, List<Vector2> poly)
+        {
+            bool inside = false;
+            for (int i0 = poly.Count - 1, i1 = 0; i1 < poly.Count; i0 = i1++)
+            {
+                Vector2 a = poly[i0];
+                Vector2 b = poly[i1];
+                if ((a.Y > p.Y) != (b.Y > p.Y) &&
+                    p.X < (b.X - a.X) * (p.Y - a.Y) / (b.Y - a.Y) + a.X)
+                    inside = !inside;
+            }
+            return inside;
         }
 
         /// <summary>
@@ -900,7 +918,7 @@ namespace Rennovia
         public static int RoundOff(int source, int modValue)
         {
             int remainder = source % modValue;
-            return source + remainder;
+            return source - remainder;
         }
 
         /// <summary>
@@ -1213,9 +1231,10 @@ namespace Rennovia
                 else
                 {
                     //Hit something, do collision checks
-                    squareVerts = VertsFromRect(new Rectangle(row, row2, 1, 1));
+                    int localX = row - (int)tile.TexCoord.X;
+                    squareVerts = VertsFromRect(new Rectangle(localX, row2 - (int)tile.TexCoord.Y, 1, 1));
 
-                    if (IsColliding2(transformedVerts, squareVerts))
+                    if (localX >= 0 && localX < tile.Width && IsColliding2(transformedVerts, squareVerts))
                     {
                         return true;
                     }
