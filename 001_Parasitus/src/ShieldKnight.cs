@@ -104,7 +104,7 @@ namespace Parasitus
 
             this.blockCue = SoundEngine.GetCue("swordblock");
 
-            f = new ShieldKnightAI(
+            ai = new ShieldKnightAI(
                 this,
                 StringHelper.Home + "Variables\\ShieldKnight\\PatrolAndAttackAI.txt");
         }

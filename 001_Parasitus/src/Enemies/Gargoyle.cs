@@ -54,10 +54,10 @@ namespace Parasitus
             if (level == 1)
             {
                 wingsFlap.Resume();
-                f = new GargoyleFlyAI(this, false);
+                ai = new GargoyleFlyAI(this, false);
             }
             else
-                f = new GargoyleWalkAI(this, false);
+                ai = new GargoyleWalkAI(this, false);
         }
         public static void FreeStatics()
         {
@@ -101,7 +101,7 @@ namespace Parasitus
 
             base.Update();
 
-            if (!isAwake && f is GargoyleFlyAI)
+            if (!isAwake && ai is GargoyleFlyAI)
                 isAwake = HorizontalDistanceFromHero < 128 && dirFromHero.Y > 0;
             else if (!isAwake)
                 isAwake = HorizontalDistanceFromHero < 128 && VerticalDistanceFromHero < 128;
@@ -131,27 +131,27 @@ namespace Parasitus
             if (!isAwake)
                 return;
 
-            if (f is GargoyleFlyAI)
+            if (ai is GargoyleFlyAI)
             {
                 wingsFlap.Pause();
-                f = new GargoyleWalkAI(this, true);
+                ai = new GargoyleWalkAI(this, true);
             }
             else
             {
                 wingsFlap.Resume();
-                f = new GargoyleFlyAI(this, true);
-                ((GargoyleFlyAI)f).WaitCounter = -100;
+                ai = new GargoyleFlyAI(this, true);
+                ((GargoyleFlyAI)ai).WaitCounter = -100;
             }
         }
         protected override void RecoverFromDamage()
         {
             base.RecoverFromDamage();
-            if (f is GargoyleFlyAI)
+            if (ai is GargoyleFlyAI)
                 MaskIgnoreGravity = true;
         }
         protected override void OnAirborne()
         {
-            if (!(f is GargoyleFlyAI))
+            if (!(ai is GargoyleFlyAI))
                 base.OnAirborne();
         }
         public override void SetVariables()
@@ -217,7 +217,7 @@ namespace Parasitus
 
         public override bool TakeDamage(Character giver, float damage, bool stun)
         {
-            if (f is GargoyleFlyAI) stun = false;
+            if (ai is GargoyleFlyAI) stun = false;
 
             return base.TakeDamage(giver, damage, stun);
         }

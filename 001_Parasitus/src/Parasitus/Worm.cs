@@ -250,7 +250,7 @@ namespace Parasitus
             base.Dispose();
             SceneManager.RemoveAndDisposeLayer(fire);
 
-            f.Dispose();
+            ai.Dispose();
         }
 
 
@@ -267,7 +267,7 @@ namespace Parasitus
         public override void Destroy()
         {
             base.Destroy();
-            f.DisableEffects();
+            ai.DisableEffects();
 
             if(this.ObjectLayer.CurrentMap.Name.Equals("mountainworm", System.StringComparison.OrdinalIgnoreCase))
                 Parasitus.KilledMountainWorm = true;
@@ -390,7 +390,7 @@ namespace Parasitus
             damageMask = new RectangleF(0, 0, 16, 16);
 
 
-            f = new WormAI(this);
+            ai = new WormAI(this);
             
 
             head = actor.FindLimb("Worm_Limb10");

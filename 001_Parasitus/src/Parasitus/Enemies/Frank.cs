@@ -86,7 +86,7 @@ namespace Parasitus
             if (isDead) return;
             base.Destroy();
 
-            f.DisableEffects();
+            ai.DisableEffects();
 
             float offset = 24.0f;
             Limb head = actor.FindLimb("Head");
@@ -101,7 +101,7 @@ namespace Parasitus
         public override void Dispose()
         {
             base.Dispose();
-            f.Dispose();
+            ai.Dispose();
         }
 
         protected override void HandleDeath()
@@ -223,7 +223,7 @@ namespace Parasitus
             BodyMask.TerrainObject.IgnoreGravity = false;
             BodyMask.TerrainObject.Mass = 10000.0f;
 
-            f = new FrankAI(this);
+            ai = new FrankAI(this);
 
             head = actor.FindLimb("Head");
             lShoulder = actor.FindLimb("LeftShoulder");

@@ -22,7 +22,7 @@ namespace Parasitus
             : base(objectLayer, maximumHealth, enemyLevel)
         {
             health = maxHealth = 3;
-            f = new BirdAI(this, "");
+            ai = new BirdAI(this, "");
             ignoreGravity = true;
             fadeSpeed = 4.0f;
 
@@ -146,7 +146,7 @@ namespace Parasitus
                     else
                         pushBackSpeed = -1;
                 }
-                ((BirdAI)f).FromTakeDamage();
+                ((BirdAI)ai).FromTakeDamage();
             }
 
             return flag;

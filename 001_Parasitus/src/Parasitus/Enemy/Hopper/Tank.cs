@@ -10,7 +10,7 @@ namespace Parasitus
         protected override float iceResistance { get { return 0.0f; } }
 
 
-        public TankDriver Driver { get { return ((TankAI)f).Driver; } }
+        public TankDriver Driver { get { return ((TankAI)ai).Driver; } }
         public bool IsTrainTank
         {
             get;
@@ -26,7 +26,7 @@ namespace Parasitus
             : base(objectLayer, maximumHealth, enemyLevel)
         {
             LoadTile();
-            f = new TankAI(this, "");
+            ai = new TankAI(this, "");
             this.health = this.maxHealth = 20;
             IsTrainTank = false;
             hexplosions = new Hexplosion[4];
@@ -95,12 +95,12 @@ namespace Parasitus
             turretMask = null;
             SceneManager.RemoveAndDisposeLayer(fire);
             base.Dispose();
-            f.Dispose();
+            ai.Dispose();
         }
 
         public override void Die(Vector2 dev, Vector2 rand)
         {
-            TankAI tankAI = (TankAI)f;
+            TankAI tankAI = (TankAI)ai;
             base.Die(dev, rand);
             
             this.DeathFade(tankAI.Driver.Tile, Vector2.Zero);
@@ -126,7 +126,7 @@ namespace Parasitus
         public override void Destroy()
         {
             base.Destroy();
-            ((TankAI)f).Driver.IsActive = false;
+            ((TankAI)ai).Driver.IsActive = false;
         }
 
         public override bool TakeDamage(Character giver, float damage, bool stun)
@@ -135,7 +135,7 @@ namespace Parasitus
             
             if (giver is Tank)
             {
-                ((TankAI)f).SetBroken();
+                ((TankAI)ai).SetBroken();
                 return true;
             }
             

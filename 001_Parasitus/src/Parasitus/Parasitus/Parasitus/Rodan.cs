@@ -83,7 +83,7 @@ namespace Parasitus
             fire.Settings.Duration = new TimeSpan(fire.Settings.Duration.Ticks / 2);
             fire.AutoAdding = false;
 
-            f = (EnemyAI)new RodanAI(this, "");
+            ai = (EnemyAI)new RodanAI(this, "");
 
             for (int i = 0; i < hexplosions.Length; i++)
             {
@@ -206,7 +206,7 @@ namespace Parasitus
 
         public override bool TakeDamage(Character giver, float damage, bool stun)
         {
-            if (((RodanAI)f).Invincible)
+            if (((RodanAI)ai).Invincible)
             {
                 return false;
             }
@@ -238,7 +238,7 @@ namespace Parasitus
             jumpSpeed = -3.0f;
             IgnoreGravity = true;
             rectMask.TerrainObject.IsActive = false;
-            ((RodanAI)f).DisableEffects();
+            ((RodanAI)ai).DisableEffects();
 
             SoundEngine.PauseBGM();
         }

@@ -38,7 +38,7 @@ namespace Parasitus
 
             SetDifficultyParams();
 
-            f = new KamikazeAI(this);
+            ai = new KamikazeAI(this);
         }
 
         protected override void SetDifficultyParams()

@@ -54,7 +54,7 @@ namespace Parasitus
 
             LoadTile();
 
-            f = (EnemyAI)new ZombieAI(this);
+            ai = (EnemyAI)new ZombieAI(this);
 
             mask = new RectangleF(0, 0, 20, 32);
 

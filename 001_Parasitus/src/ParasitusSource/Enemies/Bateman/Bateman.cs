@@ -124,7 +124,7 @@ namespace Parasitus
 
         public override bool IsColliding(RectangleF check)
         {
-            return RectangleF.IsCollision(check, SecondPhase ? heartMask : ((BatemanAI)f).HeadMask);
+            return RectangleF.IsCollision(check, SecondPhase ? heartMask : ((BatemanAI)ai).HeadMask);
         }
 
         public override void Destroy()
@@ -275,7 +275,7 @@ namespace Parasitus
             bodyMask = new RectangularMask(this, new Vector2(96, 72), new Vector2(128, 152), 100);
             BodyMask.TerrainObject.IgnoreGravity = false;
             BodyMask.TerrainObject.Mass = 10000;
-            f = new BatemanAI(this);
+            ai = new BatemanAI(this);
             SceneManager.AddLayer(actor);
             SceneManager.AddLayer(head);
             head.Visible = false;

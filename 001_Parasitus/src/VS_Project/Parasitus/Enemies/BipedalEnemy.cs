@@ -25,7 +25,7 @@ namespace Parasitus
     }
 
     #region Fields
-    protected EnemyAI f = null;
+    protected EnemyAI ai = null;
 		protected XElement node;
 
     protected Vector2 dirFromHero;
@@ -116,7 +116,7 @@ namespace Parasitus
 
     public EnemyAI AI
     {
-      get { return f; }
+      get { return ai; }
     }
     #endregion
     #region Methods
@@ -171,7 +171,7 @@ namespace Parasitus
 
     public void ResetAI()
     {
-      f.ResetAI();
+      ai.ResetAI();
     }
 
     public virtual void FinishAttack()
@@ -193,8 +193,8 @@ namespace Parasitus
     public override void SetVariables()
     {
       base.SetVariables();
-      if (f != null)
-        f.SetVariables();
+      if (ai != null)
+        ai.SetVariables();
     }
 
     protected override void OnInitialFade()
@@ -247,7 +247,7 @@ namespace Parasitus
       {
         fade = 255;
         fadingIn = false;
-        f.SetActive();
+        ai.SetActive();
       }
       else if (fade < 100)
       {
@@ -271,7 +271,7 @@ namespace Parasitus
 
     protected override void RecoverFromDamage()
     {
-      f.ResetAI();
+      ai.ResetAI();
       
       base.RecoverFromDamage();
     }
@@ -286,7 +286,7 @@ namespace Parasitus
       ClosestHero();
 
       if (CanUpdateAI())
-        f.Update();
+        ai.Update();
 
       HandleBulletTime();
 
@@ -319,7 +319,7 @@ namespace Parasitus
 
     protected override void SetTakeDamageAnim()
     {
-      if (!f.CanFlinch)
+      if (!ai.CanFlinch)
       {
         return;
       }
@@ -341,7 +341,7 @@ namespace Parasitus
       if (!isActive || fadingIn)
         return false;
 
-      if (!f.CheckCanTakeDamage())
+      if (!ai.CheckCanTakeDamage())
         return false;
 
       return base.TakeDamage(giver, damage, stun);

@@ -28,12 +28,12 @@ namespace Parasitus
 
         public bool IsHiding
         {
-            get { return ((TankDriverAI)this.f).IsHiding; }
+            get { return ((TankDriverAI)this.ai).IsHiding; }
         }
 
         public Tile[] Hatch
         {
-            get { return ((TankDriverAI)this.f).Hatch; }
+            get { return ((TankDriverAI)this.ai).Hatch; }
         }
 
         protected override float iceResistance { get { return 1.0f; } }
@@ -43,7 +43,7 @@ namespace Parasitus
         {
             LoadTile();
             tank = owningTank;
-            this.f = new TankDriverAI(this, owningTank);
+            this.ai = new TankDriverAI(this, owningTank);
             deathAnim = 6;
             IgnoreGravity = true;
             isUnflinching = true;
@@ -85,7 +85,7 @@ namespace Parasitus
 
         public void StartAttack()
         {
-            ((TankDriverAI)f).SetOpenHatch();
+            ((TankDriverAI)ai).SetOpenHatch();
         }
 
         protected override void HandleDeath()
@@ -96,7 +96,7 @@ namespace Parasitus
                 Die(new Vector2(CentrePos.X, rectMask.BottomLeftPos.Y), new Vector2(12, 1));
             else
             {
-                TankDriverAI TDAI = (TankDriverAI)this.f;
+                TankDriverAI TDAI = (TankDriverAI)this.ai;
                 if (TDAI.SceneFading)
                     isDead = true;
                 else
@@ -118,7 +118,7 @@ namespace Parasitus
         {
             camera.RestrictTo1PView = false;
             base.Dispose();
-            f.Dispose();
+            ai.Dispose();
         }
 
         public static void FreeStatics()

@@ -58,7 +58,7 @@ namespace Parasitus
 
             LoadTile();
 
-            f = new CyclopsAI(this);
+            ai = new CyclopsAI(this);
             isUnflinching = true;
             hasShotFlame = false;
             deathCounter = 0;
@@ -272,7 +272,7 @@ namespace Parasitus
         /// </summary>
         public override void Destroy()
         {
-            f.Dispose();
+            ai.Dispose();
             base.Destroy();
             SoundEngine.PlaySound("zombiesplatter");
             deathCounter = 0;

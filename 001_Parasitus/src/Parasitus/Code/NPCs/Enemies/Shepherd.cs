@@ -50,7 +50,7 @@ namespace Parasitus
             fallDownAnim = anim_fallDown;
 
             health = maxHealth = Parasitus.GameDifficulty == Difficulty.Hard ? 10 : 5;
-            f = new ShepherdAI(this, StringHelper.Home + "Variables\\Shepherd\\PatrolAndAttackAI.txt");
+            ai = new ShepherdAI(this, StringHelper.Home + "Variables\\Shepherd\\PatrolAndAttackAI.txt");
             SetVariables();
 
         }

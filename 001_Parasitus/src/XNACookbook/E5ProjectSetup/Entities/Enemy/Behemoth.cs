@@ -98,7 +98,7 @@ namespace Parasitus
 
             actor.TimeMultiplier = 2;
 
-            (f as BehemothAI1).DisableParticles();
+            (ai as BehemothAI1).DisableParticles();
             base.Destroy();
             actor.Anims[anim_Die].TimeMultiplier = 0.25f;
         }
@@ -166,7 +166,7 @@ namespace Parasitus
             head.Animations[1].AddFrame(new Frame(head.Animations[0].Frames[0]));
             head.Animations[1].Frames[0].TextureCoordinate += new Vector2(64, 0);
 
-            f = new BehemothAI1(this);
+            ai = new BehemothAI1(this);
 
             deathFire = new FireParticleSystem(SceneManager, Vector3.Zero, camera, 3, name + "DeathFire"); 
             deathFire.Settings.MaxEndSize *= 2;

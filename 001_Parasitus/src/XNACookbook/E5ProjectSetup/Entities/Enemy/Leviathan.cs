@@ -100,7 +100,7 @@ namespace Parasitus
         {
             base.Dispose();
             SceneManager.RemoveAndDisposeLayer(fire);
-            f.Dispose();
+            ai.Dispose();
         }
 
         protected void FindNextTarget()
@@ -245,7 +245,7 @@ namespace Parasitus
             BodyMask.TerrainObject.IgnoreGravity = true;
             BodyMask.TerrainObject.Mass = 10000;
 
-            f = new LeviathanAI(this);
+            ai = new LeviathanAI(this);
 
             torso = actor.FindLimb("torso");
 
@@ -281,9 +281,9 @@ namespace Parasitus
 
         public override bool TakeDamage(Character giver, float damage, bool stun)
         {
-            if (f.State == 5)
+            if (ai.State == 5)
             {
-                (f as LeviathanAI).Awake();
+                (ai as LeviathanAI).Awake();
                 return false;
             }
 

@@ -36,7 +36,7 @@ namespace Parasitus
             LoadTile();
             SetVariables();
             takeDamageAnim = anim_Flinch;
-            f = new GhoulAI(this);
+            ai = new GhoulAI(this);
         }
 
         public override void Destroy()
@@ -48,7 +48,7 @@ namespace Parasitus
         public override void Dispose()
         {
             base.Dispose();
-            f.Dispose();
+            ai.Dispose();
         }
 
         public static void FreeStatics()

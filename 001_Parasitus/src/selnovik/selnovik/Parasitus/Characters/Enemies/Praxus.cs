@@ -20,7 +20,7 @@ namespace Parasitus
             LoadTile();
 
             SetDifficultyParams();
-            f = new PraxusAI(this);
+            ai = new PraxusAI(this);
             SetDifficultyParams();
 
             useFire = true;
@@ -30,7 +30,7 @@ namespace Parasitus
         public override void Dispose()
         {
             base.Dispose();
-            f.Dispose();
+            ai.Dispose();
         }
 
         protected override void RecoverFromDamage()
@@ -60,7 +60,7 @@ namespace Parasitus
         }
         public override bool TakeDamage(Character giver, float damage, bool stun)
         {
-            if (f.State == PraxusAI.PraxusStates.Switch)
+            if (ai.State == PraxusAI.PraxusStates.Switch)
                 return false;
             return base.TakeDamage(giver, damage, false);
         }
@@ -74,7 +74,7 @@ namespace Parasitus
         protected override void SetDeathAnimation()
         {
             base.SetDeathAnimation();
-            ((PraxusAI)f).DestroyParticles();
+            ((PraxusAI)ai).DestroyParticles();
         }
         protected override void SetDifficultyParams()
         {

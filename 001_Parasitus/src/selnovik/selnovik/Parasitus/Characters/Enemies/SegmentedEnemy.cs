@@ -123,7 +123,7 @@ namespace Parasitus
             {
                 fade = 255;
                 fadingIn = false;
-                f.SetActive();
+                ai.SetActive();
             }
             else if (fade < 100f)
             {

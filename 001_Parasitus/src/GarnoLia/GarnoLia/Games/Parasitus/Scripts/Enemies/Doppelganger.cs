@@ -55,7 +55,7 @@ namespace Parasitus
             : base(objectLayer, maximumHealth, enemyLevel)
         {
             LoadTile();
-            f = new DoppelGangerAI(this);
+            ai = new DoppelGangerAI(this);
             float healthum = 55;
             if (Parasitus.GameDifficulty == Difficulty.Easy)
             {
@@ -88,12 +88,12 @@ namespace Parasitus
         public override void Dispose()
         {
             base.Dispose();
-            f.Dispose();
+            ai.Dispose();
         }
 
         protected override void CompletelyFaded()
         {
-            ((DoppelGangerAI)f).Vortex.AutoAdding = false;
+            ((DoppelGangerAI)ai).Vortex.AutoAdding = false;
             base.CompletelyFaded();
             BossDeadChangeStage();
         }
@@ -161,14 +161,14 @@ namespace Parasitus
 
             if (!atVortex)
             {
-                Vector2 target = ((DoppelGangerAI)f).Vortex.Pos;
+                Vector2 target = ((DoppelGangerAI)ai).Vortex.Pos;
                 target.Y -= 16;
                 target -= Pos;
                 if (target.Length() < 4)
                 {
                     deathStageEndTimer = deathEndSafeguardTime;
                     atVortex = true;
-                    ((DoppelGangerAI)f).FinishDeath();
+                    ((DoppelGangerAI)ai).FinishDeath();
                 }
                 target.Normalize();
                 Pos += target * timeDelta;
@@ -192,17 +192,17 @@ namespace Parasitus
 
         public override bool TakeDamage(Character giver, float damage, bool stun)
         {
-            if (((DoppelGangerAI)f).Invincible)
+            if (((DoppelGangerAI)ai).Invincible)
             {
                 return false;
             }
-            ((DoppelGangerAI)f).DisableAttackParticles();
+            ((DoppelGangerAI)ai).DisableAttackParticles();
             return base.TakeDamage(giver, damage, stun);
         }
 
         public override void Update()
         {
-            ((DoppelGangerAI)f).UpdateParticles();
+            ((DoppelGangerAI)ai).UpdateParticles();
             base.Update();
         }
 
@@ -210,7 +210,7 @@ namespace Parasitus
         {
             base.SetDeathAnimation();
             deathPos = Pos;
-            ((DoppelGangerAI)f).SetDeath();
+            ((DoppelGangerAI)ai).SetDeath();
             IgnoreGravity = true;
             bodyMask.TerrainObject.IsActive = false;
         }
