@@ -14,10 +14,10 @@ namespace Rennovia
             get { return isActive; }
         }
 
-        private Color c;
+        private Color colour;
         public Color Colour
         {
-            get { return c; }
+            get { return colour; }
         }
         private float speed;
         
@@ -32,7 +32,7 @@ namespace Rennovia
         public void Activate()
         {
             alpha = 255;
-            c = new Color(0, 0, 0, 0);
+            colour = new Color(0, 0, 0, 0);
             isActive = true;
 
             Update();
@@ -54,7 +54,7 @@ namespace Rennovia
                 return;
             }
 
-            c.A = (byte)alpha;
+            colour.A = (byte)alpha;
         }
     }
 }
