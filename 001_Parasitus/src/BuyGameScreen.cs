@@ -49,7 +49,7 @@ namespace Parasitus
         private void RenderText(GameTime gameTime)
         {
             Rectangle titleSafeArea = game.GraphicsDevice.Viewport.TitleSafeArea;
-            Vector2 position = new Vector2((float)titleSafeArea.Center.X, (float)titleSafeArea.Center.Y);
+            Vector2 position = new Vector2(titleSafeArea.Center.X, titleSafeArea.Center.Y);
 
             position.X -= 512f;
             position.Y -= 96f;

@@ -184,9 +184,9 @@ namespace Parasitus
                         return;
 
                     flameDev = new Vector2(24, 8);
-                    flameDev = flameDev.RotateFromOrigin(Vector2.Zero, ((FrameCharacter)owner).Tile.Roll +15);
+                    flameDev = flameDev.RotateFromOrigin(Vector2.Zero, owner.Tile.Roll +15);
 
-                    Vector3 vel = new Vector3(new Vector2(150, 0).RotateFromOrigin(Vector2.Zero, ((FrameCharacter)owner).Tile.Roll + 15), 0);
+                    Vector3 vel = new Vector3(new Vector2(150, 0).RotateFromOrigin(Vector2.Zero, owner.Tile.Roll + 15), 0);
                    
                     int max = 4;
 
@@ -300,7 +300,7 @@ namespace Parasitus
             {
                 counter += timeDelta * 0.1f;
 
-                speed = (float)System.Math.Abs(speed);
+                speed = System.Math.Abs(speed);
 
                 if (!launchRight)
                     speed *= -1;
@@ -337,7 +337,7 @@ namespace Parasitus
             {
                 counter += timeDelta * 0.1f;
 
-                speed = (float)System.Math.Abs(speed);
+                speed = System.Math.Abs(speed);
 
                 if (!launchRight)
                     speed *= -1;

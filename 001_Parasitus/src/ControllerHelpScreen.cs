@@ -44,8 +44,8 @@ namespace Parasitus
             HudScale.ConvertScreenDimensions(originalTexSize, ref adjustedTexSize);
 
             scale = Vector2.Zero;
-            scale.X = (float)(adjustedTexSize.X / originalTexSize.X);
-            scale.Y = (float)(adjustedTexSize.Y / originalTexSize.Y);
+            scale.X = adjustedTexSize.X / originalTexSize.X;
+            scale.Y = adjustedTexSize.Y / originalTexSize.Y;
 
             //calculate where on the screen to paint
             this.centreRect = new Vector2(0f, 0f);

@@ -137,7 +137,7 @@ namespace Parasitus
 
             flamethrowerParticles = new CustomParticleSystem(character.SceneManager, Vector3.Zero, objectLayer.LayerCamera, 2, character.Name + "Flamethrower");
             flamethrowerParticles.Import(root);
-            flamethrowerParticles.Settings.Duration = TimeSpan.FromTicks((long)((float)flamethrowerParticles.Settings.Duration.Ticks / 1.5f));  
+            flamethrowerParticles.Settings.Duration = TimeSpan.FromTicks((long)(flamethrowerParticles.Settings.Duration.Ticks / 1.5f));  
             flamethrowerParticles.Settings.Gravity *= new Vector3(150.0f, 0.0f, 0.0f);
             flamethrowerParticles.AutoAdding = false;
 

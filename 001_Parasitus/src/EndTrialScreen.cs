@@ -74,8 +74,8 @@ namespace Parasitus
             titleMetrics = GameFonts.TitleSpriteFont.MeasureString(gameTitle);
             titleMetrics.X *= GameFonts.TitleFontScaleVec.X;
             titleMetrics.Y *= GameFonts.TitleFontScaleVec.Y;
-            titlePosition.Y = (int)titleSafeArea.Y + 100;
-            titlePosition.X = (int)titleSafeArea.X + (int)(titleSafeArea.Width) / 2 - titleMetrics.X / 2;
+            titlePosition.Y = titleSafeArea.Y + 100;
+            titlePosition.X = titleSafeArea.X + titleSafeArea.Width / 2 - titleMetrics.X / 2;
 			#endregion
 
             InputHelper.InputTime = 30;

@@ -174,7 +174,7 @@ namespace Parasitus
             }
             else
             {
-                tile.SetVertColour(-1, new Microsoft.Xna.Framework.Color((int)b, (int)b, (int)b));
+                tile.SetVertColour(-1, new Microsoft.Xna.Framework.Color(b, b, b));
                 if (fade - 2.5f <= 0.0f)
                 {
                     tile.SetVertColour(-1, Microsoft.Xna.Framework.Color.Black);
@@ -327,19 +327,19 @@ namespace Parasitus
             {
                 switch (state)
                 {
-                    case (int)FrankAIStates.Wait:
+                    case FrankAIStates.Wait:
                         HandleWait();
                         break;
-                    case (int)FrankAIStates.Move:
+                    case FrankAIStates.Move:
                         HandleMove();
                         break;
-                    case (int)FrankAIStates.ShootBeam:
+                    case FrankAIStates.ShootBeam:
                         HandleShootBeam();
                         break;
-                    case (int)FrankAIStates.Jump:
+                    case FrankAIStates.Jump:
                         HandleJumpAttack();
                         break;
-                    case (int)FrankAIStates.Swipe:
+                    case FrankAIStates.Swipe:
                         HandleSwipe();
                         break;
                 }
@@ -347,13 +347,13 @@ namespace Parasitus
 
             protected void ChooseNextAttack()
             {
-                if (lastMove != (int)FrankAIStates.Swipe && distFromHero < 40.0f)
+                if (lastMove != FrankAIStates.Swipe && distFromHero < 40.0f)
                 {
                     SetSwipe();
                     return;
                 }
 
-                if (lastMove != (int)FrankAIStates.ShootBeam && frank.HorizontalDistanceFromHero > 140.0f)
+                if (lastMove != FrankAIStates.ShootBeam && frank.HorizontalDistanceFromHero > 140.0f)
                 {
                     SetShootBeam();
                     return;
@@ -362,7 +362,7 @@ namespace Parasitus
                 int choice = Gus.NextInt(0, 30);
                 if (choice < 10)
                 {
-                    if (lastMove == (int)FrankAIStates.Move)
+                    if (lastMove == FrankAIStates.Move)
                     {
                         choice = Gus.NextInt(0, 4);
                         if (choice > 0)
@@ -375,7 +375,7 @@ namespace Parasitus
                 }
                 else if (choice < 20)
                 {
-                    if (lastMove == (int)FrankAIStates.Jump)
+                    if (lastMove == FrankAIStates.Jump)
                     {
                         choice = Gus.NextInt(0, 4);
                         if (choice > 0)
@@ -394,8 +394,8 @@ namespace Parasitus
 
             protected void SetSwipe()
             {
-                state = (int)FrankAIStates.Swipe;
-                lastMove = (int)FrankAIStates.Swipe;
+                state = FrankAIStates.Swipe;
+                lastMove = FrankAIStates.Swipe;
                 frank.SetAnimation(anim_Swipe);
                 playedSwipe = false;
             }
@@ -433,7 +433,7 @@ namespace Parasitus
 
             protected void HandleJumpAttack()
             {
-                if (state != (int)FrankAIStates.Jump)
+                if (state != FrankAIStates.Jump)
                     return;
 
                 if (!frank.isAirborne)
@@ -458,7 +458,7 @@ namespace Parasitus
 
             protected void HandleShootBeam()
             {
-                if (state != (int)FrankAIStates.ShootBeam)
+                if (state != FrankAIStates.ShootBeam)
                     return;
 
                 if (frank.actor.CurrentAnim.AnimTime >= 80.0f && !hasShot)
@@ -620,25 +620,25 @@ namespace Parasitus
             protected void SetJumpAttack()
             {
                 character.SetAnimation(anim_Jump);
-                state = (int)FrankAIStates.Jump;
-                lastMove = (int)FrankAIStates.Jump;
+                state = FrankAIStates.Jump;
+                lastMove = FrankAIStates.Jump;
                 counter = 0.0f;
             }
 
             protected void SetShootBeam()
             {
                 character.SetAnimation(anim_Shoot);
-                state = (int)FrankAIStates.ShootBeam;
+                state = FrankAIStates.ShootBeam;
                 counter = 0.0f;
                 beamCounter = 0.0f;
                 movingHeadUp = true;
                 hasShot = false;
-                lastMove = (int)FrankAIStates.ShootBeam;
+                lastMove = FrankAIStates.ShootBeam;
             }
 
             protected void SetWait()
             {
-                state = (int)FrankAIStates.Wait;
+                state = FrankAIStates.Wait;
                 counter = 0.0f;
                 frank.Actor.Anims[anim_Wait].Loop = true;
                 character.SetAnimation(anim_Wait);
@@ -647,11 +647,11 @@ namespace Parasitus
 
             protected void SetMove()
             {
-                state = (int)FrankAIStates.Move;
+                state = FrankAIStates.Move;
                 counter = 0.0f;
                 preWalked = false;
                 frank.Actor.Anims[anim_Wait].Loop = true;
-                this.lastMove = (int)FrankAIStates.Move;
+                this.lastMove = FrankAIStates.Move;
                 frank.SetFaceRight(dirFromHero.X > 0.0f);
             }
             

@@ -351,7 +351,7 @@ namespace Parasitus
 
             public void SneakChomp()
             {
-                if (((FrameCharacter)character).IsAnim(anim_Chomp))
+                if (character.IsAnim(anim_Chomp))
                 {
                     counter += timeDelta;
                     character.FinishAttack();
@@ -370,7 +370,7 @@ namespace Parasitus
                     tile.Visible = true;
                     SoundEngine.PlaySound("ghoulattack");
                     
-                    ((FrameCharacter)character).SetAnimation(anim_Chomp);
+                    character.SetAnimation(anim_Chomp);
                     if (!objectLayer.HerosDead)
                     {
                         tile.SetAnimation(faceRight ? anim_Chomp : 11);
@@ -504,7 +504,7 @@ namespace Parasitus
 
                     if (diveType != DiveType.Chomp && !(diveType == DiveType.Multi && !multiDive))
                     {
-                        Character interHero = terrain.IsCollidingWithHero(((Character)character).Rect.MainRect);
+                        Character interHero = terrain.IsCollidingWithHero(character.Rect.MainRect);
                         if (interHero != null)
                             character.CheckAttack(interHero.BodyMask.TerrainObject, 4f);
 

@@ -91,7 +91,7 @@ namespace Parasitus
             HudScale.ConvertCameraDimensions(Vector2.One, ref imageDim);
 
             Texture2D hudTexture = layer.SceneManager.Media.CreateTexture2DFromFile("hud.png");
-            livesIcon = new Tile((Layer)tLayer, hudTexture, new Rectangle(64, 0, 10, 8),
+            livesIcon = new Tile(tLayer, hudTexture, new Rectangle(64, 0, 10, 8),
                 converted, Vector3.Zero, Vector2.One, Vector3.Zero, false, false);
             tLayer.AddTile(livesIcon);
 

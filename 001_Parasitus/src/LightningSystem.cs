@@ -122,7 +122,7 @@ namespace Parasitus
                     if (counter[i] < 255)
                     {
                         byte b = (byte)counter[i];
-                        tileList[i].SetVertColour(-1, new Color((int)b, (int)b, (int)b));
+                        tileList[i].SetVertColour(-1, new Color(b, b, b));
                     }
                 }
             }
@@ -175,7 +175,7 @@ namespace Parasitus
                 if (counter[3] < 120)
                 {
                     byte b = (byte)counter[3];
-                    tileList[3].SetVertColour(-1, new Color((int)b, (int)b, (int)b));
+                    tileList[3].SetVertColour(-1, new Color(b, b, b));
                 }
 
                 if (counter[3] < 0)

@@ -528,7 +528,7 @@ namespace Parasitus
         }
         public override Boolean TakeDamage(Character giver, Single damage, Boolean stun)
         {
-            if ((Int32)Parasitus.GameDifficulty == 0)
+            if (Parasitus.GameDifficulty == 0)
             {
                 if (sword.InFinishingAttack)
                 {

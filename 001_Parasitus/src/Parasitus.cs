@@ -264,7 +264,7 @@ namespace Parasitus
                 blah[0] = "Ok";
 
                 Guide.BeginShowMessageBox("Storage Device Required", "No storage device was selected. A storage device is required to continue.", blah, 0, MessageBoxIcon.None,
-                    (AsyncCallback)delegate(IAsyncResult asresult)
+                    delegate (IAsyncResult asresult)
                     {
                         Guide.EndShowMessageBox(asresult);
                         bDeviceRequestCancelled = false;

@@ -205,7 +205,7 @@ namespace Parasitus
             state = PatrolStates.Patrol;
             patrolDistance = Gus.NextInt(0, patrolLimit);
 
-            ((FrameCharacter)character).SetAnimation(patrolAnim);
+            character.SetAnimation(patrolAnim);
         }
 
         protected virtual void SetAttack()
@@ -214,14 +214,14 @@ namespace Parasitus
                 return;
 
             state = PatrolStates.Attack;
-            ((FrameCharacter)character).SetAnimation(attackAnim);
+            character.SetAnimation(attackAnim);
         }
 
 
         protected void SetFallDown()
         {
             state = PatrolStates.FallDown;
-            ((FrameCharacter)character).SetAnimation(fallAnim);
+            character.SetAnimation(fallAnim);
         }
 
         protected virtual bool ChargeCheck()
@@ -246,7 +246,7 @@ namespace Parasitus
             {
                 int curFrame = tile.CurrentAnimation.CurFrame;
                 float animCounter = tile.CurrentAnimation.AnimCounter;
-                ((FrameCharacter)character).Tile.CurAnim += faceRight ? -1 : 1;
+                character.Tile.CurAnim += faceRight ? -1 : 1;
                 tile.CurrentAnimation.CurFrame = curFrame;
                 tile.CurrentAnimation.AnimCounter = animCounter;
                 patrolDistance = 0f;
@@ -262,7 +262,7 @@ namespace Parasitus
 
         protected virtual void HandleAttack()
         {
-            if (((FrameCharacter)character).Tile.CurrentAnimation.Finished)
+            if (character.Tile.CurrentAnimation.Finished)
             {
                 character.FinishAttack();
                 SetStepBack();

@@ -200,7 +200,7 @@ namespace Parasitus
         }
         protected void SetAttack()
         {
-            ((FrameCharacter)base.character).Tile.SetAnimation(character.DirFromHero.X > 0f ? 5 : 4);
+            character.Tile.SetAnimation(character.DirFromHero.X > 0f ? 5 : 4);
             base.state = PraxusStates.Attack;
             launched = false;
             counter = 0f;
@@ -210,7 +210,7 @@ namespace Parasitus
         {
             this.counter = 0f;
 
-            ((FrameCharacter)base.character).SetAnimation(0);
+            character.SetAnimation(0);
             base.state = PraxusStates.Charge;
 
             SoundEngine.PlaySound("praxuslaugh");
@@ -287,12 +287,12 @@ namespace Parasitus
             base.state = PraxusStates.Switch;
 
             shrinking = true;
-            ((Character)base.character).BodyMask.TerrainObject.IgnoreGravity = true;
+            character.BodyMask.TerrainObject.IgnoreGravity = true;
         }
 
         protected void HandleAttack()
         {
-            this.counter += (float)timeDelta;
+            this.counter += timeDelta;
 
             if (this.counter > chargeTime / 3f && !launched)
             {
@@ -323,7 +323,7 @@ namespace Parasitus
 
             SetParticlePos();
 
-            counter += (float)timeDelta;
+            counter += timeDelta;
             if (counter > chargeTime)
             {
                 DisableParticles();

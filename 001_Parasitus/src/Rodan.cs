@@ -83,7 +83,7 @@ namespace Parasitus
             fire.Settings.Duration = new TimeSpan(fire.Settings.Duration.Ticks / 2);
             fire.AutoAdding = false;
 
-            ai = (EnemyAI)new RodanAI(this, "");
+            ai = new RodanAI(this, "");
 
             for (int i = 0; i < hexplosions.Length; i++)
             {

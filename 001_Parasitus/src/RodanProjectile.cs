@@ -82,9 +82,9 @@ namespace Parasitus
         {
             flamePillar = new FireParticleSystem(owner.SceneManager, Vector3.Zero,
                 owner.ObjectLayer.LayerCamera, 2, owner.Name + "_FirePillar");
-            byte channel = (byte)80;
+            byte channel = 80;
             flamePillar.Settings.MinColor = new Color((int)channel, (int)channel, (int)channel, 80);
-            channel = (byte)160;
+            channel = 160;
             flamePillar.Settings.MaxColor = new Color((int)channel, (int)channel, (int)channel, 200);
             flamePillar.Settings.MinHorizontalVelocity = -30;
             flamePillar.Settings.MaxHorizontalVelocity = 30;

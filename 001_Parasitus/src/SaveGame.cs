@@ -341,7 +341,7 @@ namespace Parasitus
         writer.Write((ushort)0xE3A4);
 
         // We'll store this version of the save game.
-        writer.Write((byte)saveVersion);
+        writer.Write(saveVersion);
 
         switch (saveVersion)
         {

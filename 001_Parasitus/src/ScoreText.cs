@@ -44,7 +44,7 @@ namespace Parasitus
 
                 if (targetScore > displayScore)
                 {
-                    float scoreIntervalRemaining = (float)targetScore - (float)displayScore;
+                    float scoreIntervalRemaining = targetScore - (float)displayScore;
                     float newSpeed = scoreIntervalRemaining * scoreAnimationSpeed;
                     if (newSpeed > scoreSpeed)
                         scoreSpeed = newSpeed;
@@ -106,7 +106,7 @@ namespace Parasitus
                 bool countingUp = (targetScore > displayScore);
                 Text = displayScore.ToString().PadLeft(5, '0');
 
-                float scoreIntervalRemaining = (float)targetScore - (float)displayScore;
+                float scoreIntervalRemaining = targetScore - (float)displayScore;
                 float newSpeed = Math.Abs(scoreIntervalRemaining) * scoreAnimationSpeed;
                 if (newSpeed > scoreSpeed)
                     scoreSpeed = newSpeed;

@@ -201,8 +201,8 @@ namespace Parasitus
 
             centreLogoPos = new Vector2();
 
-            centreLogoPos.X = (float)(game.GraphicsDevice.Viewport.Width / 2 - outputSize.X / 2);
-            centreLogoPos.Y = (float)(game.GraphicsDevice.Viewport.Height / 2 - outputSize.Y / 2);
+            centreLogoPos.X = game.GraphicsDevice.Viewport.Width / 2 - outputSize.X / 2;
+            centreLogoPos.Y = game.GraphicsDevice.Viewport.Height / 2 - outputSize.Y / 2;
         }
 
         private void FreeResources()

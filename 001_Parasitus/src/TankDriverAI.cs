@@ -165,7 +165,7 @@ namespace Parasitus
             {
                 for (int i = 0; i < hatch.Length; i++)
                 {
-                    ((Character)tank).ObjectLayer.TileLayer.RemoveTile(hatch[i]);
+                    tank.ObjectLayer.TileLayer.RemoveTile(hatch[i]);
                 }
             }
 
@@ -181,10 +181,10 @@ namespace Parasitus
 
 			hatch = new Tile[2];
 			
-            hatch[0] = new Tile(((Character)character).ObjectLayer.TileLayer);
+            hatch[0] = new Tile(character.ObjectLayer.TileLayer);
             hatch[0].Import((System.Xml.Linq.XElement)root.Nodes().First());
 
-			hatch[1] = new Tile(((Character)character).ObjectLayer.TileLayer);
+			hatch[1] = new Tile(character.ObjectLayer.TileLayer);
             hatch[1].Import((System.Xml.Linq.XElement)root.Nodes().Last());
             
 			for ( int i = 0; i < hatch[0].Animations.Count; i += 2 )
@@ -193,8 +193,8 @@ namespace Parasitus
 				FrameAnimation.SetMirrorAnimation(hatch[1].Animations[i + 1], hatch[1].Animations[i]);
 			}
 			
-            ((Character)tank).ObjectLayer.TileLayer.AddTile(hatch[0]);
-            ((Character)tank).ObjectLayer.TileLayer.AddTile(hatch[1]);
+            tank.ObjectLayer.TileLayer.AddTile(hatch[0]);
+            tank.ObjectLayer.TileLayer.AddTile(hatch[1]);
 		}
         
         private void InitialiseParticleSystems()

@@ -96,7 +96,7 @@ namespace Parasitus
                 return;
             }
 
-            byte a = (byte)(128 - (counter / (float)sep) * 128);
+            byte a = (byte)(128 - (counter / sep) * 128);
 
             tiles[currentTile].SetAlpha(a);
 

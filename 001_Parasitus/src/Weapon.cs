@@ -56,7 +56,7 @@ namespace Parasitus
             get { return 0; } // weapon 0 is primary
         }
 
-        public BipedalCharacter OwnerCharacter { get { return owner as BipedalCharacter; } }
+        public BipedalCharacter OwnerCharacter { get { return owner; } }
         public SceneManager SceneManager { get { return owner.SceneManager; } }
         public ObjectLayer ObjectLayer { get { return owner.ObjectLayer; } }
         public Camera Camera { get { return owner.ObjectLayer.LayerCamera; } }
@@ -159,7 +159,7 @@ namespace Parasitus
                 hurtWithCurrentAnim = false;
             }
 
-            (owner as FrameCharacter).SetAnimation(anim);
+            owner.SetAnimation(anim);
             isAttacking = true;
             lastFrame = 0;
         }
@@ -207,7 +207,7 @@ namespace Parasitus
 
             if (!enemy.IsTakingDamage)
             {
-                damageDelt = enemy.TakeDamage(owner as Character, finalStrength, attackState == 4);
+                damageDelt = enemy.TakeDamage(owner, finalStrength, attackState == 4);
             }
             else
             {
@@ -221,7 +221,7 @@ namespace Parasitus
                     else
                     {
                         damageDelt = true;
-                        enemy.ForceTakeDamage(owner as Character, finalStrength, attackState == 4);
+                        enemy.ForceTakeDamage(owner, finalStrength, attackState == 4);
                     }
                 }
             }

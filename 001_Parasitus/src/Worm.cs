@@ -335,7 +335,7 @@ namespace Parasitus
                 tile.SetVertColour(-1, new Color(0, 0, 0, (int)setFade));
             else
             {
-                tile.SetVertColour(-1, new Color((int)setFade, (int)setFade, (int)setFade));
+                tile.SetVertColour(-1, new Color(setFade, setFade, setFade));
                 if (fade - 2.5f <= 0)
                 { 
                     tile.SetVertColour(-1, Color.Black);

@@ -54,7 +54,7 @@ namespace Parasitus
 
             LoadTile();
 
-            ai = (EnemyAI)new ZombieAI(this);
+            ai = new ZombieAI(this);
 
             mask = new RectangleF(0, 0, 20, 32);
 

@@ -198,12 +198,12 @@ namespace Rennovia
 
         public float Ratio
         {
-            get { if (UsingSecondCamera) return p2Camera.Ratio; return (float)persWidth / (float)persHeight; }
+            get { if (UsingSecondCamera) return p2Camera.Ratio; return persWidth / (float)persHeight; }
         }
 
         public float HalfRatio
         {
-            get { if (UsingSecondCamera) return p2Camera.HalfRatio; return (float)persWidth / (float)(persHeight / 2); }
+            get { if (UsingSecondCamera) return p2Camera.HalfRatio; return persWidth / (float)(persHeight / 2); }
         }
 
         public bool IsFlat

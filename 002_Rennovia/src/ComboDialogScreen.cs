@@ -134,7 +134,7 @@ namespace Rennovia
 			int backBufferHeight = (int)RennoviaSettings.Display.BackBufferDimensions.Y;
 			Vector2 halfScreen = new Vector2(backBufferWidth/2, backBufferHeight/2);
 			camera = new Camera(new Vector3(halfScreen,1),new Vector3(halfScreen,0),backBufferWidth,backBufferHeight);
-			((Camera)camera).IsFlat = true;
+			camera.IsFlat = true;
 			
 			//Create two layers
 			buttonLayer = new TileLayer(sceneManager, Vector3.Zero, camera, DrawLayer+2, "ButtonLayer");
@@ -163,7 +163,7 @@ namespace Rennovia
 				buttonA[i] = new Tile(
 								buttonLayer,												//Render layer
 								buttonsTex,													//Source Texture 
-								new Rectangle((int)0,(int)128,(int)64,(int)64),	//Source rectangle
+								new Rectangle(0, 128, 64, 64),	//Source rectangle
 								Vector2.Zero,													//Position
 								Vector3.Zero,													//Rotation
 								scaleVector, 													//Scale
@@ -174,7 +174,7 @@ namespace Rennovia
 				buttonB[i] = new Tile(
 								buttonLayer,												//Render layer
 								buttonsTex,													//Source Texture 
-								new Rectangle((int)64,(int)128,(int)64,(int)64),	//Source rectangle
+								new Rectangle(64, 128, 64, 64),	//Source rectangle
 								Vector2.Zero,													//Position
 								Vector3.Zero,													//Rotation
 								scaleVector, 													//Scale
@@ -185,7 +185,7 @@ namespace Rennovia
 				buttonX[i] = new Tile(
 								buttonLayer,												//Render layer
 								buttonsTex,													//Source Texture 
-								new Rectangle((int)128,(int)128,(int)64,(int)64),	//Source rectangle
+								new Rectangle(128, 128, 64, 64),	//Source rectangle
 								Vector2.Zero,													//Position
 								Vector3.Zero,													//Rotation
 								scaleVector, 													//Scale
@@ -196,7 +196,7 @@ namespace Rennovia
 				buttonY[i] = new Tile(
 								buttonLayer,												//Render layer
 								buttonsTex,													//Source Texture 
-								new Rectangle((int)192,(int)128,(int)64,(int)64),	//Source rectangle
+								new Rectangle(192, 128, 64, 64),	//Source rectangle
 								Vector2.Zero,													//Position
 								Vector3.Zero,													//Rotation
 								scaleVector, 													//Scale
@@ -226,7 +226,7 @@ namespace Rennovia
             comboTile = new Tile(
                             buttonLayer,												//Render layer
                             levelUpText,													//Source Texture 
-                            new Rectangle((int)0,(int)0,(int)128,(int)64),			//Source rectangle
+                            new Rectangle(0, 0, 128, 64),			//Source rectangle
                             positionVector,													//Position
                             Vector3.Zero,													//Rotation
                             scaleVector, 													//Scale
@@ -283,7 +283,7 @@ namespace Rennovia
                 blood[i] = new Tile(
                                 bloodLayer,			//Render layer
                                 bloodTex,													//Source Texture 
-                                new Rectangle((int)0, (int)0, (int)256, (int)256),	//Source rectangle
+                                new Rectangle(0, 0, 256, 256),	//Source rectangle
                                 bloodPos,			                                                //Position
                                 Vector3.Zero,													//Rotation
                                 new Vector2(bloodScale),							//Scale
@@ -314,7 +314,7 @@ namespace Rennovia
             charBehind = new Tile(
                 buttonLayer,												//Render layer
 				bloodTex,													//Source Texture 
-                new Rectangle((int)0,(int)0,(int)256,(int)160),			//Source rectangle
+                new Rectangle(0, 0, 256, 160),			//Source rectangle
                 positionVector,													//Position
                 Vector3.Zero,													//Rotation
                 scaleVector, 													//Scale
@@ -336,7 +336,7 @@ namespace Rennovia
             newMoveTile = new Tile(
                 buttonLayer,												//Render layer
 				bloodTex,													//Source Texture 
-                new Rectangle((int)0,(int)0,(int)320,(int)96),			//Source rectangle
+                new Rectangle(0, 0, 320, 96),			//Source rectangle
 				drawPos - new Vector2(-8,56),													//Position
                 Vector3.Zero,													//Rotation
                 scaleVector, 													//Scale
@@ -687,7 +687,7 @@ namespace Rennovia
                 {
                     comboTile.Visible = true;
                     newMoveTile.Visible = true;
-                    rectHeight = (float)maxFill;
+                    rectHeight = maxFill;
                     filledRect = true;
                 }
 

@@ -259,7 +259,7 @@ namespace Rennovia
             Frame f;
             foreach (XElement el in result1)
             {
-                f = new Frame((Frame)null);
+                f = new Frame(null);
                 f.Import(el);
                 this.frames.Add(f);
             }

@@ -161,7 +161,7 @@ namespace Rennovia
         protected static bool IntervalIntersect(Vector3[] A, int ANum, Vector3[] B, int BNum,
                                      Vector3 Axis, Vector3 Offset)
         {
-            float AMin = (float)0, AMax = (float)0, BMin = (float)0, BMax = (float)0;
+            float AMin = 0, AMax = 0, BMin = 0, BMax = 0;
             GetInterval(A, ANum, Axis, ref AMin, ref AMax);
             GetInterval(B, BNum, Axis, ref BMin, ref BMax);
 
@@ -177,7 +177,7 @@ namespace Rennovia
         protected static bool IntervalIntersect2D(List<Vector2> A, int ANum, List<Vector2> B, int BNum,
                              Vector2 Axis)
         {
-            float AMin = 0, AMax = (float)0, BMin = (float)0, BMax = (float)0;
+            float AMin = 0, AMax = 0, BMin = 0, BMax = 0;
             GetInterval2D(A, ANum, Axis, ref AMin, ref AMax);
             GetInterval2D(B, BNum, Axis, ref BMin, ref BMax);
 
@@ -1030,7 +1030,7 @@ namespace Rennovia
             int newX = (int)pointTransformed.X;
             int newY = (int)pointTransformed.Y;
 
-            int index = ((int)newY * tile.Texture.Width) + (int)newX;
+            int index = (newY * tile.Texture.Width) + newX;
 
             if (index < 0 || index >= val.Length)
                 return false;
@@ -1072,7 +1072,7 @@ namespace Rennovia
             int newX = (int)pointTransformed.X;
             int newY = (int)pointTransformed.Y;
 
-            int index = ((int)newY * tile.Texture.Width) + (int)newX;
+            int index = (newY * tile.Texture.Width) + newX;
 
             if (index < 0 || index >= val.Length)
                 return false;

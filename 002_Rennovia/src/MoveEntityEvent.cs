@@ -84,7 +84,7 @@ namespace Rennovia
             int randStart;
             randStart = r.Next(1, 20);
 
-            entity.Pos = basePos + (dir * (float)randStart * 10);        
+            entity.Pos = basePos + (dir * randStart * 10);        
         }
 
         public override void Update()

@@ -76,7 +76,7 @@ namespace Rennovia
                     Vector2.UnitY, Vector2.Zero, i), 0);
                 
                 for (int j = 0; j < 4; j++)
-					fire.AddParticle(initPos + (dir * (float)launchCounter), dir);
+					fire.AddParticle(initPos + (dir * launchCounter), dir);
             }
 
             launchCounter++;

@@ -40,8 +40,8 @@ namespace Rennovia
 
             settings.Gravity = new Vector3(0, 10, 0);
 
-            byte alpha = (byte)255;
-            byte low = (byte)60;
+            byte alpha = 255;
+            byte low = 60;
 
             settings.MinColor = new Color((int)low, (int)low, (int)low, (int)low);
             settings.MaxColor = new Color((int)alpha, (int)alpha, (int)alpha, (int)alpha);

@@ -140,7 +140,7 @@ namespace Rennovia
                     eventTime = splash.type == SplashType.SPLASH_LARGE ? bigSplashRiseTime : smallSplashRiseTime;
                     if (splash.fSplashTime < eventTime)
                     {
-                        scale = (float)splash.fSplashTime / (float)eventTime;
+                        scale = splash.fSplashTime / (float)eventTime;
                     }
                     else
                     {
@@ -154,7 +154,7 @@ namespace Rennovia
                     eventTime = splash.type == SplashType.SPLASH_LARGE ? bigSplashFallTime : smallSplashFallTime;
                     if (splash.fSplashTime < eventTime)
                     {
-                        scale = (float)splash.fSplashTime / (float)eventTime;
+                        scale = splash.fSplashTime / (float)eventTime;
                         scale = 1 - scale;
                     }
                     else
@@ -295,7 +295,7 @@ namespace Rennovia
             else splash.tile.CloneInfo(smallSplashTile);
 
             Vector2 pos = character.CentrePos;
-            pos.X -= ((float)splash.tile.Width * 0.5f);
+            pos.X -= (splash.tile.Width * 0.5f);
 
             splash.tile.Pos = pos;
 

@@ -328,7 +328,7 @@ namespace Rennovia
 		public void Import(XElement node)
 		{
 			// Go through all the little tweens in this node now.
-			XElement node2 = node as XElement;
+			XElement node2 = node;
 			frameList.Clear();
 			IEnumerable<XElement> desc = node2.Descendants("TweenFrame");
 

@@ -148,7 +148,7 @@ namespace Rennovia
         {
             
             foreach(TweenLimbInfo tli in tweenTiles){
-                if ((object)tli.SourceLimb == (object)limb)
+                if (tli.SourceLimb == limb)
                     return tli;
             }
             return null;
