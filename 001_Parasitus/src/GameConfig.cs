@@ -63,9 +63,7 @@ namespace Parasitus
         // loads config from xml file
         public static void LoadConfig(String path)
         {
-            XDocument doc = new XDocument();
-
-            doc = XDocument.Load(StringHelper.FixPath(path));
+            XDocument doc = XDocument.Load(StringHelper.FixPath(path));
 
             XElement config = RennoviaGlobal.FirstElement(doc.Descendants("GameConfig"));
             if (config == null)

@@ -27,8 +27,7 @@ namespace Rennovia
             EventLayer evLayer = new EventLayer(sceneManager, cam, int.MaxValue);
             evLayer.Visible = false;
 
-            XDocument xmlDocument = new XDocument();
-            xmlDocument = XDocument.Load(StringHelper.FixPath(path));
+            XDocument xmlDocument = XDocument.Load(StringHelper.FixPath(path));
 
             XElement sceneInfo = FirstElement(xmlDocument.Descendants("Scene"));
             if (sceneInfo == null)
@@ -89,16 +88,14 @@ namespace Rennovia
 
         public static XElement GetRootNode(string path)
         {
-            XDocument xmlDocument = new XDocument();
-            xmlDocument = XDocument.Load(StringHelper.FixPath(path));
+            XDocument xmlDocument = XDocument.Load(StringHelper.FixPath(path));
 
             return (XElement)xmlDocument.Nodes().First();
         }
 
         public static XElement GetNode(string path, string nodeName)
         {
-            XDocument xmlDocument = new XDocument();
-            xmlDocument = XDocument.Load(StringHelper.FixPath(path));
+            XDocument xmlDocument = XDocument.Load(StringHelper.FixPath(path));
 
             return FirstElement(xmlDocument.Descendants(nodeName));
         }
