@@ -65,7 +65,7 @@ namespace Parasitus
                 if (attackState == 4 && curAttackAnim == 1)
                     return false;
 
-                if (owner.IsAnim(36) && owner.Tile.CurrentAnimation.Reverse)
+                if (owner.IsAnim(Ninja.anim_GrenadeLauncher) && owner.Tile.CurrentAnimation.Reverse)
                     return false;
 
                 return base.CanFinishAttack;
@@ -330,15 +330,15 @@ namespace Parasitus
                 ret += 1f;
 
             //if rolling
-            if (owner.IsAnim(12))                
+            if (owner.IsAnim(Ninja.anim_Flip))                
                 return ret + 1f;
 
             //if slamming
-            if (owner.IsAnim(38))
+            if (owner.IsAnim(Ninja.anim_FinalCombo))
                 return (4 - owner.ChargeLevel) * 10;
 
             //if shoryu
-            if (owner.IsAnim(32))
+            if (owner.IsAnim(Ninja.anim_Shoryuken))
                 return ret + 2f;
 
             //if spinning upper
@@ -353,7 +353,7 @@ namespace Parasitus
 
         protected void AddParticlesToSword()
         {
-            if (owner.IsAnim(34))
+            if (owner.IsAnim(Ninja.anim_ShoulderBarge))
                 return;
 
             int curAnim = tile.CurAnim;
@@ -445,7 +445,7 @@ namespace Parasitus
                     if (owner.IsAnim(2)) //ie standing in place
                     {
                         coatOwner.SetShoulderBarge();
-                        SetAttack (34);
+                        SetAttack(Ninja.anim_ShoulderBarge);
                     }
                     return;
                 }
@@ -454,7 +454,7 @@ namespace Parasitus
                     if (ObjectLayer.comboUnlocked < 7)
                         return;
 
-                    SetAttack(36);
+                    SetAttack(Ninja.anim_GrenadeLauncher);
                     owner.Tile.CurrentAnimation.Reverse = true;
                     owner.Tile.CurrentAnimation.Reset();
                     return;
@@ -510,7 +510,7 @@ namespace Parasitus
                     return;
 
                 coatOwner.SetShoryuken();
-                SetAttack(32);
+                SetAttack(Ninja.anim_Shoryuken);
                 return;
             }
             else if (attackState == 4 && press == ButtonPress.Normal && owner.Controls["block", true])
@@ -526,7 +526,7 @@ namespace Parasitus
                 if(!initial)
                     return;
 
-                SetAttack(38);
+                SetAttack(Ninja.anim_FinalCombo);
 
                 owner.ObjectLayer.FreezeEnemy = true;
                 owner.Tile.CurrentAnimation.Loop = true;
@@ -558,12 +558,12 @@ namespace Parasitus
         {
             if (attackState == 0)
             {
-                if (IsAttacking || (press == ButtonPress.Alternate && !owner.IsAnim(2) && !owner.IsAnim(26)))
+                if (IsAttacking || (press == ButtonPress.Alternate && !owner.IsAnim(2) && !owner.IsAnim(Ninja.anim_Block)))
                     return false;
             }
 
             //lazy thing...
-            if (owner.IsAnim(34) || owner.IsAnim(38))
+            if (owner.IsAnim(Ninja.anim_ShoulderBarge) || owner.IsAnim(Ninja.anim_FinalCombo))
                 return false;
 
             //needs cancelling
@@ -575,7 +575,7 @@ namespace Parasitus
             //pretty hardcodey.. #String
             if (attackState == 3)
             {
-                if ((owner.isAirborne && press == ButtonPress.Normal) || (owner.States.Contains(CharacterState.Recovering) || owner.IsAnim(32)))
+                if ((owner.isAirborne && press == ButtonPress.Normal) || (owner.States.Contains(CharacterState.Recovering) || owner.IsAnim(Ninja.anim_Shoryuken)))
                     return false;
             }
 
@@ -596,7 +596,7 @@ namespace Parasitus
 
         public void EnableFlipAttacking()
         {
-            if (owner.IsAnim(12))
+            if (owner.IsAnim(Ninja.anim_Flip))
                 isAttacking = true;
         }
 
@@ -701,7 +701,7 @@ namespace Parasitus
                 ShootProjectile();
             }
 
-            if (owner.IsAnim(38))
+            if (owner.IsAnim(Ninja.anim_FinalCombo))
             {
                 finalComboCounter += timeDelta;
                 
@@ -740,7 +740,7 @@ namespace Parasitus
                 }
             }
             
-            if (owner.IsAnim(36) && owner.Tile.CurrentAnimation.Finished
+            if (owner.IsAnim(Ninja.anim_GrenadeLauncher) && owner.Tile.CurrentAnimation.Finished
                 && owner.Tile.CurrentAnimation.Reverse)
             {
                 owner.Tile.CurrentAnimation.Reverse = false;
@@ -761,7 +761,7 @@ namespace Parasitus
 
             dev = new Vector2(owner.FaceRight ? 12 : 4, 0);
             
-            bool isRolling = owner.IsAnim(12);
+            bool isRolling = owner.IsAnim(Ninja.anim_Flip);
             if (isAttacking || owner.IsBlocking || isRolling)
             {
                 AddParticlesToSword();
@@ -773,11 +773,11 @@ namespace Parasitus
             }
 
             //only attacking from Update if not already checking for collision
-            if (!IsAttacking || owner.IsAnim(38))
+            if (!IsAttacking || owner.IsAnim(Ninja.anim_FinalCombo))
                 return;
 
             //aaaaa, can only cross out one if statement! lol, I know this looks shitty.
-            if (!owner.IsAnim(36)
+            if (!owner.IsAnim(Ninja.anim_GrenadeLauncher)
                 && (owner.Tile.CurrentFrame == owner.Tile.LastFrame //All attacks have at least one hit frame
                 || owner.Tile.CurrentAnimation.CurFrame != lastFrame)) //if new frame
             {
@@ -849,7 +849,7 @@ namespace Parasitus
         protected override void CheckCollision()
         {
             //little hacky
-            if (!owner.IsAnim(12))
+            if (!owner.IsAnim(Ninja.anim_Flip))
             {
                 if (tile.CurrentAnimation.CurFrame < 2
                     || (AttackAnim == 3 && tile.CurrentAnimation.CurFrame < 4))
