@@ -268,6 +268,11 @@ namespace Parasitus
 				}
 				
 				CheckBombletCollision(new Vector2(10, 10), 10);
+
+				if (this.pos.Y > character.ObjectLayer.CurrentMap.MaxPoint.Y + camera.Perspective.Y / 2f)
+				{
+					Deactivate();
+				}
 			}
 			
 			public void HandleExploded()

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
 using Parasitus;
 using Rennovia;
 using Xunit;
@@ -88,6 +90,21 @@ namespace ParasitusTests
                 bool hid = false;
                 Assert.True(arena.Run(1500, () => (hid |= driver.IsHiding) && !driver.IsHiding && driver.Visible && driver.Tile.Visible),
                     "the driver did not come up again after hiding");
+                host.Run(() =>
+                {
+                    Func<string, object> trail = name => typeof(TankDriverAI).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    FireballParticleSystem fire = (FireballParticleSystem)trail("fireTrailSystem");
+                    ProjectileTrailParticleSystem smoke = (ProjectileTrailParticleSystem)trail("smokeTrailSystem");
+                    FireTrailParticleSystem flame = (FireTrailParticleSystem)trail("rocketTrailSystem");
+                    MirvRocket mirv = new MirvRocket(tank, ref fire, ref smoke, ref flame, driver);
+                    mirv.Launch(new Vector3(2200, 0, 0), Vector3.UnitY, arena.Hero);
+                    mirv.Explode();
+                    for (int frame = 0; frame < 600 && mirv.IsActive; frame++)
+                        mirv.Update();
+                    bool spent = !mirv.IsActive;
+                    mirv.Dispose();
+                    Assert.True(spent, "bomblets falling past the end of the map never went out");
+                });
                 Assert.True(arena.Run(3000, () =>
                 {
                     if (!driver.IsDead)
