@@ -180,8 +180,8 @@ namespace Parasitus
       {
         combosUnlocked = reader.ReadUInt16();
         playerData[i].numLives = reader.ReadUInt16();
-        towerWorm = reader.ReadBoolean();
         mountainWorm = reader.ReadBoolean();
+        towerWorm = reader.ReadBoolean();
       }
 
       Parasitus.KilledMountainWorm = mountainWorm;

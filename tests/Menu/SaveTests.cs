@@ -115,6 +115,13 @@ namespace ParasitusTests
                     Assert.Equal(new[] { "Intro" }, upgraded.stagesUnlocked);
                     using (Stream file = storage.OpenFile("old.sav", FileMode.Open))
                         Assert.Equal(new[] { 0xA4, 0xE3, 4 }, new[] { file.ReadByte(), file.ReadByte(), file.ReadByte() });
+
+                    SaveGame wormSave = new SaveGame("old.sav", 1, 2);
+                    wormSave.towerWorm = true;
+                    wormSave.WriteSave(storage);
+                    new SaveGame("old.sav", 1, 4).ReadSave(storage);
+                    Assert.True(ParasitusGame.KilledTowerWorm);
+                    Assert.False(ParasitusGame.KilledMountainWorm);
                 }
                 finally
                 {
