@@ -106,6 +106,7 @@ namespace Rennovia
             eventList = new List<Event>();
             sceneManager = renderer;
             cam = sourceCam;
+            objectLayer = (ObjectLayer)renderer.FindLayer(typeof(ObjectLayer));
             name = mapName;
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
@@ -47,6 +48,15 @@ namespace ParasitusTests
                     Map town = layer.FindMap(stage.DefaultLevel);
                     Assert.IsType<Tile>(town.FindObject("TrainTile"));
                     Assert.IsType<RectangleTerrain>(town.FindObject("DeleteRect"));
+
+                    // a map made for the scene's camera hands its events to the scene's object layer
+                    Map extra = new Map(layer.SceneManager, layer.LayerCamera, "Extra");
+                    Event loaded = layer.Maps[mapCount].EventList[0];
+                    extra.AddEvent(loaded);
+                    extra.SynchronizeToScene(layer.Terrain);
+                    Assert.Contains(loaded, SceneSteps.Field<List<Event>>(layer, "eventList"));
+                    extra.DesynchronizeFromScene(layer.Terrain);
+                    Assert.DoesNotContain(loaded, SceneSteps.Field<List<Event>>(layer, "eventList"));
                 }
                 finally
                 {
