@@ -196,6 +196,10 @@ namespace Rennovia
             if (xmlPos != null)
                 Name = xmlPos.Value;
 
+            xmlPos = RennoviaGlobal.FirstElement(currentNode.Descendants("verts"));
+            if (xmlPos != null)
+                SetVerts(xmlPos.Elements("Vertex").Select(v => MathFunctions.Vector2FromString(v.Value)).ToList(), Mass);
+
             ComputeVertices();
         }
 

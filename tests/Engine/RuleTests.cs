@@ -1,3 +1,6 @@
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
 using Microsoft.Xna.Framework;
 using Rennovia;
 using Xunit;
@@ -28,6 +31,19 @@ namespace ParasitusTests
         public void VectorsReadFromTheFormsTheEngineWrites(string text, float x, float y)
         {
             Assert.Equal(new Vector2(x, y), MathFunctions.Vector2FromString(text));
+        }
+
+        [Fact]
+        public void VertTerrainReadsBackTheVerticesItWrites()
+        {
+            VertTerrain written = new VertTerrain(new[] { new Vector2(0, 0), new Vector2(64, 0), new Vector2(64, -32.5f) }, 1);
+            StringBuilder xml = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(xml))
+                written.Export(writer);
+
+            VertTerrain read = new VertTerrain(new[] { Vector2.Zero, Vector2.UnitX, Vector2.UnitY }, 1);
+            read.Import(XElement.Parse(xml.ToString()));
+            Assert.Equal(written.Vertices, read.Vertices);
         }
     }
 }
