@@ -244,9 +244,9 @@ namespace Rennovia
                 case GamePadKeys.ThumbstickLeftXMax:
                     return state.ThumbSticks.Left.X >= 1f - RennoviaSettings.Input.StickSensitivity[ind];
                 case GamePadKeys.ThumbstickLeftYMin:
-                    return state.ThumbSticks.Left.Y >= 1f - RennoviaSettings.Input.StickSensitivity[ind];
-                case GamePadKeys.ThumbstickLeftYMax:
                     return state.ThumbSticks.Left.Y <= -1f + RennoviaSettings.Input.StickSensitivity[ind];
+                case GamePadKeys.ThumbstickLeftYMax:
+                    return state.ThumbSticks.Left.Y >= 1f - RennoviaSettings.Input.StickSensitivity[ind];
                 case GamePadKeys.ThumbstickRightXMin:
                     return state.ThumbSticks.Right.X <= -1f + RennoviaSettings.Input.StickSensitivity[ind];
                 case GamePadKeys.ThumbstickRightXMax:

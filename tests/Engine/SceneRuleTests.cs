@@ -1,3 +1,5 @@
+using System.Reflection;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Rennovia;
 using Xunit;
@@ -54,6 +56,20 @@ namespace ParasitusTests
                 layer.CheckInput = false;
                 controls.Keys("Jump").FeedInput();
                 Assert.Equal(pressed, controls["Jump"]);
+            });
+        }
+
+        [Fact]
+        public void EitherStickPushedUpPressesItsMaxKeyAndNotItsMinKey()
+        {
+            host.Run(() =>
+            {
+                typeof(InputHelper).GetField("padState1", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
+                    new GamePadState(new GamePadThumbSticks(Vector2.UnitY, Vector2.UnitY), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad()));
+                Assert.True(InputHelper.GetPressedFromState(GamePadKeys.ThumbstickLeftYMax, PlayerIndex.One, 0));
+                Assert.False(InputHelper.GetPressedFromState(GamePadKeys.ThumbstickLeftYMin, PlayerIndex.One, 0));
+                Assert.True(InputHelper.GetPressedFromState(GamePadKeys.ThumbstickRightYMax, PlayerIndex.One, 0));
+                Assert.False(InputHelper.GetPressedFromState(GamePadKeys.ThumbstickRightYMin, PlayerIndex.One, 0));
             });
         }
     }
