@@ -66,6 +66,7 @@ namespace Rennovia
                 return;
             }
 
+            base.MapVerts();
             MapPos();
             MapTex();
         }

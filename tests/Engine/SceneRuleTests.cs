@@ -72,5 +72,15 @@ namespace ParasitusTests
                 Assert.False(InputHelper.GetPressedFromState(GamePadKeys.ThumbstickRightYMin, PlayerIndex.One, 0));
             });
         }
+
+        [Fact]
+        public void RenderTargetQuadsSpanTheirShareOfTheTarget()
+        {
+            host.Run(() =>
+            {
+                TesselatedQuad quads = new TesselatedQuad(Scene, 640, 480, 3);
+                Assert.Equal(new BoundingBox(new Vector3(320, 240, 0), new Vector3(640, 480, 0)), quads.Quads[3].Bounds);
+            });
+        }
     }
 }
